@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+
+namespace TaskReport
+{
+    /// <summary>
+    /// Extension methods for Dictionary; the only one moves an entry to a new key while keeping its
+    /// value.
+    /// </summary>
+    public static class DictionaryExtensions
+    {
+        /// <summary>
+        /// ڻ Dictionary Ű Ѵ (Key ǰ ֵ )
+        /// </summary>
+        public static bool ChangeKey<TKey, TValue>(this Dictionary<TKey, TValue> dict, TKey oldKey, TKey newKey)
+        {
+            // Returns false without touching the dictionary when the old key is absent or the new
+            // key is already taken, so no entry is ever overwritten.
+            if (!dict.ContainsKey(oldKey) || dict.ContainsKey(newKey))
+            {
+                // Ű ų ο Ű ̹ ϰ Dz ȯ
+                return false;
+            }
+
+            TValue value = dict[oldKey];
+            dict.Remove(oldKey);
+            dict[newKey] = value;
+
+            // Ʒ 2  õ⿡ Ű Ӽ ֵ Ͽ ( ó )
+            // Ӹ ƴ϶, Ӽ ֵ ٸ   ִ 
+            try
+            {
+                // If the value type has a public field named Create, it is set to the new key as a
+                // string; for a value type this writes to a boxed copy, not the stored value.
+                var prop = typeof(TValue).GetField("Create");
+                prop.SetValue(value, Convert.ToString(newKey));
+            }
+            catch (Exception ex)
+            {
+
+            }
+
+            return true;
+        }
+    }
+}

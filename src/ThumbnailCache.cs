@@ -1,0 +1,115 @@
+using System.Collections.Generic;
+using System.Windows.Media.Imaging;
+
+namespace TaskReport
+{
+    /// <summary>
+    /// A fixed-capacity LRU cache: the front of the list is the most recently used, and the
+    /// dictionary maps each key to its list node for O(1) moves.
+    /// </summary>
+    public class ThumbnailCache
+    {
+        private readonly int capacity;
+        private readonly Dictionary<string, LinkedListNode<CacheEntry>> cache;
+        private readonly LinkedList<CacheEntry> lruList;
+        private readonly object lockObj = new object();
+
+        public ThumbnailCache(int capacity)
+        {
+            this.capacity = capacity;
+            // The capacity is also the dictionary's initial size; a capacity of 0 or less evicts
+            // on every add, keeping one entry at most.
+            this.cache = new Dictionary<string, LinkedListNode<CacheEntry>>(capacity);
+            this.lruList = new LinkedList<CacheEntry>();
+        }
+
+        public bool TryGet(string key, out BitmapImage? value)
+        {
+            lock (lockObj)
+            {
+                if (cache.TryGetValue(key, out var node))
+                {
+                    // 移动到链表头部
+                    lruList.Remove(node);
+                    // A hit counts as use, so the node moves to the front and is the last to be
+                    // evicted.
+                    lruList.AddFirst(node);
+                    value = node.Value.Image;
+                    return true;
+                }
+                value = null;
+                return false;
+            }
+        }
+
+        public void Add(string key, BitmapImage? value)
+        {
+            // Null images are never stored, so a TryGet hit always has an image.
+            if (value == null) return;
+
+            lock (lockObj)
+            {
+                if (cache.ContainsKey(key))
+                {
+                    // 更新已存在的项
+                    var node = cache[key];
+                    lruList.Remove(node);
+                    // Updating an existing key reuses its node, leaving Count unchanged with no
+                    // eviction.
+                    node.Value.Image = value;
+                    lruList.AddFirst(node);
+                }
+                else
+                {
+                    // 添加新项
+                    if (cache.Count >= capacity)
+                    {
+                        // 移除最久未使用的项
+                        var last = lruList.Last;
+                        if (last != null)
+                        {
+                            // The key must come off the dictionary along with the tail node, or a
+                            // later lookup would return a detached node.
+                            cache.Remove(last.Value.Key);
+                            lruList.RemoveLast();
+                        }
+                    }
+
+                    // 添加新项到链表头部
+                    var newNode = new LinkedListNode<CacheEntry>(new CacheEntry { Key = key, Image = value });
+                    lruList.AddFirst(newNode);
+                    // The dictionary and the list are changed together under the lock so the two
+                    // stay the same size.
+                    cache[key] = newNode;
+                }
+            }
+        }
+
+        public void Clear()
+        {
+            lock (lockObj)
+            {
+                cache.Clear();
+                lruList.Clear();
+            }
+        }
+
+        public void Remove(string key)
+        {
+            lock (lockObj)
+            {
+                if (cache.TryGetValue(key, out var node))
+                {
+                    lruList.Remove(node);
+                    cache.Remove(key);
+                }
+            }
+        }
+
+        private class CacheEntry
+        {
+            public string? Key { get; set; }
+            public BitmapImage? Image { get; set; }
+        }
+    }
+}
