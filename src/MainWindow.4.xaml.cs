@@ -32,38 +32,6 @@ namespace TaskReport
     {
 
 
-        [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Auto)]
-        static extern bool SetDllDirectory(string lpPathName);
-
-        private async void OnFolderChanged(object sender, FileSystemEventArgs e)
-        {
-            var filePath = e.FullPath;
-            var p = Path.GetExtension(filePath).ToLowerInvariant();
-            if (File.Exists(filePath) && (p == ".jpg" || p == ".tiff" || p == ".tif"))
-            {
-                // Called before thumbnail creation; the newly created file may still be held open
-                // by the writer.
-                Services.ImageProcess.DelayAccess(filePath);
-
-                await AddThumbnailAsync(filePath);
-                AddFileToTree(filePath);
-            }
-        }
-        private async void OnFolderRenamed(object sender, RenamedEventArgs e)
-        {
-            var oldPath = e.OldFullPath;
-            var newPath = e.FullPath;
-            var p = Path.GetExtension(newPath).ToLowerInvariant();
-            if (File.Exists(newPath) && (p == ".jpg" || p == ".tiff" || p == ".tif"))
-            {
-                await AddThumbnailAsync(newPath);
-                // Tree order: the node is renamed first, and RemoveFileFromTree then drops any
-                // leftover node under the old path.
-                RenameFolderNode(oldPath, newPath);
-                RemoveFileFromTree(oldPath);
-                RenameThumbnail(oldPath, newPath);
-            }
-        }
         private TreeViewItem FindTreeItem(ItemCollection items, string path)
         {
             if (items == null || string.IsNullOrEmpty(path)) return null;
@@ -319,17 +287,6 @@ namespace TaskReport
                 MessageBox.Show(ex.Message);
             }
         }
-        private async void OnSelectedFolderChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
-        {
-            if (e.NewValue is TreeViewItem selectedNode)
-            {
-                if (selectedNode.Tag is DirectoryInfo directory)
-                {
-                    await ScanFolderAsync(directory);
-                }
-            }
-        }
-
         private async Task ScanFolderAsync(DirectoryInfo directory)
         {
             if (!directory.Exists)
