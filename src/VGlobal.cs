@@ -33,6 +33,11 @@ namespace TaskReport
         /// </summary>
         public static TReportConfig tCFG;
 
+        /// <summary>
+        /// Opened images by file path.
+        /// </summary>
+        public static Dictionary<string, TImage> TImageCollection = new Dictionary<string, TImage>();
+
         public static TargetCompany TargetCompanyList;
 
         public static string[] VolTageList;
