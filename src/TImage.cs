@@ -1192,7 +1192,7 @@ namespace TaskReport
             if (string.IsNullOrEmpty(_description)) return;
 
             // 설명 문자열 파싱하여 보고서 추가정보 생성
-            // Description 형식 (구분자: ¤):
+            // Description 신규 형식 (구분자: ¤, 맨 앞 ¤ 앞의 빈 조각을 뺀 뒤의 index):
             //  index 0  = Report Version
             //  index 1  = Company
             //  index 2  = ReportType
@@ -1222,6 +1222,9 @@ namespace TaskReport
                     // and bool text at index 7. The check on index 6 tells them apart, because old
                     // files hold opinion text there.
                     string[] splitStr = desc.Split('¤');
+                    // SetTreportInfo writes "¤" + version first, so the split starts with an empty
+                    // piece; the new layout drops it to match the indexes above.
+                    if (splitStr.Length >= 20 && (splitStr[7] == "Y" || splitStr[7] == "N")) splitStr = splitStr.Skip(1).ToArray();
                     // 19개 이상인 신규 포맷
                     if (splitStr.Length >= 19 && (splitStr[6] == "Y" || splitStr[6] == "N"))
                     {
