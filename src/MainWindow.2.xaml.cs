@@ -802,7 +802,7 @@ namespace TaskReport
             await OutputAppAvailability.RefreshAsync();
         }
 
-        private void DetectOfficeApps()
+        private static void DetectOfficeApps()
         {
             try
             {

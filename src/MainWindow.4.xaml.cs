@@ -10,9 +10,6 @@ using System.Windows.Controls;
 using System.Threading.Tasks;
 
 using App.Resources;
-using TaskReport.Controls;
-using TaskReport.Data;
-using TaskReport.CommonConfig;
 using TaskReport.Services;
 using System.Windows.Media.Imaging;
 using static TaskReport.Services.ThumbnailCache;
@@ -392,7 +389,7 @@ namespace TaskReport
                     if (!VGlobal.TImageCollection.TryGetValue(item.FilePath, out var thermalImg) || thermalImg is null)
                         return;
 
-                    System.Diagnostics.Trace.WriteLine("[Thumbnail_MouseDown]Image opened: " + thermalImg.ThermalImageFile.Palette);
+                    System.Diagnostics.Trace.WriteLine("[Thumbnail_MouseDown]Image opened: " + thermalImg.thermalImage.Palette);
 
                 }
             }

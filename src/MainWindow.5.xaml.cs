@@ -933,7 +933,7 @@ namespace TaskReport
 			{
 				// 소견내용 수정창 열기
 				VGlobal.tCFG.TREditItem = ((TextBlock)sender).Text;
-				OpinionEditLegacy opinionEdit = new OpinionEditLegacy();
+				CustomerDataEdit opinionEdit = new CustomerDataEdit();
 				opinionEdit.Owner = this;
 
 				var dlgResult = opinionEdit.ShowDialog();

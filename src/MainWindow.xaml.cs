@@ -319,6 +319,8 @@ public partial class MainWindow : Window
         ThermalScroller.HorizontalScrollBarVisibility   = isManualMode ? ScrollBarVisibility.Auto : ScrollBarVisibility.Disabled;
         ThermalScroller.VerticalScrollBarVisibility     = isManualMode ? ScrollBarVisibility.Auto : ScrollBarVisibility.Disabled;
 
+        ImageView.PointWidth  = VGlobal.SelectdTImage?.Width ?? 0;
+        ImageView.PointHeight = VGlobal.SelectdTImage?.Height ?? 0;
         SizeImageToViewer(VisualImage, VGlobal.SelectdTImage?.Width ?? 0, VGlobal.SelectdTImage?.Height ?? 0, VisualScroller, isManualMode);
         SizeImageToViewer(ThermalImage, VGlobal.SelectdTImage?.Width ?? 0, VGlobal.SelectdTImage?.Height ?? 0, ThermalScroller, isManualMode);
 

@@ -1,7 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 
-namespace TaskReport
+namespace TaskReport.Services
 {
     /// <summary>
     /// A fixed-capacity LRU cache: the front of the list is the most recently used, and the
@@ -13,6 +14,7 @@ namespace TaskReport
         private readonly Dictionary<string, LinkedListNode<CacheEntry>> cache;
         private readonly LinkedList<CacheEntry> lruList;
         private readonly object lockObj = new object();
+        private readonly DiskThumbnailCache diskCache = new DiskThumbnailCache();
 
         public ThumbnailCache(int capacity)
         {
@@ -83,6 +85,31 @@ namespace TaskReport
                     cache[key] = newNode;
                 }
             }
+        }
+
+        /// <summary>
+        /// Memory first, then the disk cache, then the file decoded 150 px wide (as RefreshThumbnail
+        /// does) and frozen so the UI thread can use it; a decoded thumbnail is stored in both caches.
+        /// </summary>
+        public BitmapImage? GetOrAdd(string path)
+        {
+            if (TryGet(path, out var image)) return image;
+
+            image = diskCache.GetFromDiskCache(path);
+            if (image == null)
+            {
+                image = new BitmapImage();
+                image.BeginInit();
+                image.UriSource = new Uri(path);
+                image.DecodePixelWidth = 150;
+                image.CacheOption = BitmapCacheOption.OnLoad;
+                image.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
+                image.EndInit();
+                image.Freeze();
+                diskCache.SaveToDiskCache(path, image);
+            }
+            Add(path, image);
+            return image;
         }
 
         public void Clear()
