@@ -93,6 +93,7 @@ namespace TaskReport
             // the saved file holds what the app is using right now.
             PreserveFolderPathsBeforeSave();
             NormalizeConfiguration();
+            ReportFormatter.TraceDebug(ReportFormatter.BuildReportSummary("설정 저장", VGlobal.tCFG));
 
             try
             {

@@ -1190,7 +1190,7 @@ namespace TaskReport
 			else
 				AppConfigManager.SaveConfiguration();
 
-			Close();
+			DialogResult = true; // ShowDialog이 true를 돌려주고 창이 닫힌다
 		}
 
 		/// <summary>

@@ -626,6 +626,7 @@ namespace TaskReport
 
             // JSON load
             AppConfigManager.LoadConfiguration();
+            Reporting.ReportFormatter.TraceDebug(Reporting.ReportFormatter.BuildReportSummary("설정 읽기", VGlobal.tCFG));
 
             WindowSizeHelper.RegisterWindow(this, StringTable.GetString354());
 
@@ -640,6 +641,20 @@ namespace TaskReport
             thumbnailList.IsEnabled = true;
             // The flag starts false at each launch regardless of what was loaded.
             AppSession.IsFlag = false; //항상 프로그램 시작 시점에 는 false 를 유지합니다
+            Loaded += OnWindowLoaded;
+        }
+
+        /// <summary>
+        /// 창이 뜬 뒤: 필수 파일과 카메라 드라이버 확인, 설정 반영, 폴더 트리를 작업 폴더까지 펼침, Office 확인
+        /// </summary>
+        private void OnWindowLoaded(object sender, RoutedEventArgs e)
+        {
+            VerifyRequiredFiles();
+            EnsureComponentsInstalled();
+            LoadSettingsToUi();
+            PopulateFolderTree();
+            UpdateDirectoryTreeAsync(AppPaths.JobFolderPath, folderTree);
+            DetectOfficeApps();
         }
 
         private void VerifyRequiredFiles()

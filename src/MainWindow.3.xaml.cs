@@ -715,6 +715,7 @@ namespace TaskReport
             {
                 item.IsSelected = true;
                 item.Focus(); // 포커스도 가져오는 것이 좋습니다.
+                e.Handled = true; // 상위 항목으로 올라가 선택을 바꾸지 않도록
 
                 // ContextMenu가 없으면 새로 생성하여 할당합니다.
                 if (item.ContextMenu == null)

@@ -265,15 +265,13 @@ namespace TaskReport
             if (parentNode.Items.Count > 0) return;
             try
             {
-                // This path expects Tag to be a path string, while CreateFolderItem stores a
-                // DirectoryInfo in Tag.
-                DirectoryInfo dir = new DirectoryInfo(parentNode.Tag as string);
+                DirectoryInfo dir = (DirectoryInfo)parentNode.Tag;
 
                 foreach (DirectoryInfo subDir in dir.GetDirectories())
                 {
                     TreeViewItem subItem = new TreeViewItem();
                     subItem.Header = subDir.Name;
-                    subItem.Tag = subDir.FullName;
+                    subItem.Tag = subDir;
                     subItem.Expanded += OnTreeItemExpanded;
                     parentNode.Items.Add(subItem);
                 }
@@ -364,6 +362,21 @@ namespace TaskReport
                     string fileName = item.FilePath;
                     if (!string.IsNullOrEmpty(fileName))
                     {
+                        // 처음 고른 이미지(또는 선택이 바뀌며 닫힌 이미지)는 열어서 모음에 넣는다
+                        if (!VGlobal.TImageCollection.TryGetValue(fileName, out TImage opened) || opened.thermalImage == null)
+                        {
+                            try
+                            {
+                                opened = new TImage();
+                                await opened.InitializeThermalImageAsync(fileName);
+                                VGlobal.TImageCollection[fileName] = opened;
+                            }
+                            catch (Exception ex)
+                            {
+                                VGlobal.TImageCollection.Remove(fileName);
+                                MessageBox.Show($"画像を開けません: {ex.Message}", "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+                            }
+                        }
                         // An image that is not in TImageCollection clears the selection and asks
                         // for the default opinion.
                         if (!VGlobal.TImageCollection.ContainsKey(item.FilePath))
@@ -390,6 +403,11 @@ namespace TaskReport
                         return;
 
                     System.Diagnostics.Trace.WriteLine("[Thumbnail_MouseDown]Image opened: " + thermalImg.thermalImage.Palette);
+                    ShowSelectedImage();
+                    UpdateImageInfo();
+                    RefreshImages2();
+                    UpdateReportFields();
+                    ExtendedButton.IsEnabled = true;
 
                 }
             }

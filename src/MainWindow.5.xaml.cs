@@ -913,6 +913,7 @@ namespace TaskReport
 		{
 			// Each field is cleared in both the text box and the stored report. The stored opinion
 			// is kept only when keepOpinion is true.
+			if (VGlobal.SelectdTImage == null) return;
 			AreaPoint_TextBox.Text = VGlobal.SelectdTImage.TReport.TempResult = StringTable.GetString96();
 
 			ThermalPoint1_TextBox.Text = VGlobal.SelectdTImage.TReport.ThermalPoint1 = StringTable.GetString96();

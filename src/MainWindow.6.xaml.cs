@@ -97,7 +97,7 @@ namespace TaskReport
                 foundItem.IsExpanded = true;
                 // Children are loaded before the next level is searched, since a collapsed node
                 // may not hold its subfolders yet.
-                await Task.Run(() => PopulateFolderItem(foundItem));
+                await Dispatcher.InvokeAsync(() => PopulateFolderItem(foundItem));
                 currentItem = foundItem;
             }
 
@@ -240,6 +240,8 @@ namespace TaskReport
             if (AppPaths.JobFolderPath == directory.FullName && thumbnails.Count > 0)
                 return;
 
+            AppPaths.JobFolderPath = pathTextBlock.Text = directory.FullName;
+            WatchJobFolder(directory.FullName);
             await ScanFolderAsync(directory);
         }
 

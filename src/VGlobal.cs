@@ -74,6 +74,6 @@ namespace TaskReport
         public static System.Drawing.Color SelRetColor;
         public static string SelectItemName;
 
-        public static List<string> OpenErrorFileList;
+        public static List<string> OpenErrorFileList = new List<string>();
     }
 }

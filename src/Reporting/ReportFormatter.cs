@@ -15,6 +15,7 @@ namespace Reporting
         [Conditional("DEBUG")]
         public static void TraceDebug(string message)
         {
+            Trace.WriteLine(message);
         }
 
         /// <summary>
