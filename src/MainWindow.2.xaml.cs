@@ -590,6 +590,7 @@ namespace TaskReport
 
             thumbnails = new ObservableCollection<ThumbnailItem>();
             thumbnailList.ItemsSource = thumbnails;
+            thumbnails.CollectionChanged += (s, e) => UpdateSummary();
 
             PreviewKeyDown += new KeyEventHandler(HandleSpotKeyInput);
 

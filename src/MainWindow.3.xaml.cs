@@ -945,6 +945,7 @@ namespace TaskReport
                     if (AppPaths.JobFolderPath.StartsWith(vFolderPath, StringComparison.OrdinalIgnoreCase))
                     {
                         AppPaths.JobFolderPath = string.Empty;
+                        scanCancellation?.Cancel();
                         thumbnails.Clear();
                         ClearDisplay();
                         ResetMeasurementFields(false);

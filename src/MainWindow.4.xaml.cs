@@ -54,7 +54,7 @@ namespace TaskReport
 
             // A lone string child is the placeholder for folders not yet expanded; such nodes are
             // filled in on expand, so nothing is added here.
-            if (parentNode.Items.Count > 0 && !(parentNode.Items[0] is string))
+            if (parentNode.Items.Count == 0 || !(parentNode.Items[0] is string))
             {
                 var newDir = new DirectoryInfo(newPath);
                 var exists = parentNode.Items.Cast<TreeViewItem>().Any(x => ((DirectoryInfo)x.Tag).FullName.Equals(newDir.FullName, StringComparison.OrdinalIgnoreCase));
@@ -289,12 +289,18 @@ namespace TaskReport
                 MessageBox.Show("指定されたディレクトリが存在しません。", "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
+            // A scan still running for the previous folder stops here, so the thumbnails of two
+            // folders never mix.
+            scanCancellation?.Cancel();
+            scanCancellation = new System.Threading.CancellationTokenSource();
+            var token = scanCancellation.Token;
             // The cache is cleared before the list so no thumbnail from the previous folder stays
             // behind.
             await Task.Run(() =>
             {
                 thumbnailCache.Clear();
             });
+            if (token.IsCancellationRequested) return;
 
             thumbnails.Clear();
 
@@ -303,6 +309,7 @@ namespace TaskReport
             var jpgfiles = directory.GetFiles("*.jpg");
             foreach (FileInfo jpg1 in jpgfiles)
             {
+                if (token.IsCancellationRequested) return;
                 await AddThumbnailAsync(jpg1.FullName);
             }
 
@@ -310,6 +317,7 @@ namespace TaskReport
                              .Concat(directory.GetFiles("*.tiff"));
             foreach (FileInfo tiff1 in tiffFiles)
             {
+                if (token.IsCancellationRequested) return;
                 await AddThumbnailAsync(tiff1.FullName);
             }
 

@@ -45,7 +45,7 @@ namespace TaskReport
             var stringctr = 0;
             // Paths under the desktop start from the desktop node, because that tree root has no
             // chain of drive and folder nodes to walk.
-            if (selectedPath.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), StringComparison.OrdinalIgnoreCase))
+            if ((selectedPath + Path.DirectorySeparatorChar).StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
                 TreeViewItem? desktopTreeviewItem = null;
                 foreach (TreeViewItem item in treeView.Items)
@@ -242,7 +242,16 @@ namespace TaskReport
 
             AppPaths.JobFolderPath = pathTextBlock.Text = directory.FullName;
             WatchJobFolder(directory.FullName);
-            await ScanFolderAsync(directory);
+            // A folder that cannot be listed (access denied) shows a message instead of ending
+            // the program.
+            try
+            {
+                await ScanFolderAsync(directory);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         #endregion
