@@ -40,8 +40,9 @@ namespace TaskReport
         {
             if (image == null || image.TReport == null || !image.IsTReport) return;
 
-            UserName = image.TReport.UserName;
-            UserCompany = image.TReport.UserCompany;
+            // 파일 설명에는 점검자와 점검 회사가 없어 다시 연 보고서에서는 null: 그때는 지금 값을 둔다
+            UserName = image.TReport.UserName ?? UserName;
+            UserCompany = image.TReport.UserCompany ?? UserCompany;
         }
 
         private void OnPropertyChanged(string name)

@@ -384,6 +384,8 @@ namespace TaskReport
                                 VGlobal.TImageCollection.Remove(fileName);
                                 MessageBox.Show($"画像を開けません: {ex.Message}", "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
                             }
+                            // 여는 사이 선택이 바뀌었으면 이 이미지는 모음에만 두고, 바뀐 선택이 화면을 맡는다
+                            if (thumbnailList.SelectedItem != item) return;
                         }
                         // An image that is not in TImageCollection clears the selection and asks
                         // for the default opinion.
@@ -412,8 +414,11 @@ namespace TaskReport
 
                     System.Diagnostics.Trace.WriteLine("[Thumbnail_MouseDown]Image opened: " + thermalImg.thermalImage.Palette);
                     ShowSelectedImage();
-                    UpdateImageInfo();
+                    // 설정의 측정 조건과 MSX 세기를 새로 연 이미지에도 적용한 뒤 그리고, 적용된 범위를 정보에 보인다
+                    ApplyThermalParameters();
+                    ApplyMsxAlpha();
                     RefreshImages2();
+                    UpdateImageInfo();
                     UpdateReportFields();
                     ExtendedButton.IsEnabled = true;
 
@@ -1020,6 +1025,8 @@ namespace TaskReport
             }
 
             ((System.Windows.Controls.RadioButton)reportKindPanel.Children[(int)VGlobal.SelectdTImage.TReport.ReportKind]).IsChecked = true;
+            // SaveReportFields takes the kind from KindIndex, which only a focused radio sets.
+            VGlobal.tCFG.KindIndex = VGlobal.SelectdTImage.TReport.ReportKind;
             measureTargetBox.SelectedItem = VGlobal.SelectdTImage.TReport.MeasureTarget;
             measureSettingComboBox.SelectedItem = VGlobal.SelectdTImage.TReport.MeasureSett;
 

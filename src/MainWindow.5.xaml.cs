@@ -867,18 +867,12 @@ namespace TaskReport
 			double ctrlW = img.ActualWidth;
 			double ctrlH = img.ActualHeight;
 
-			// Maps a control position to a bitmap pixel, assuming the image is drawn uniformly
-			// fitted and centred in the control. For example, a 640x480 bitmap in an 800x800
-			// control gives fitScale 1.25, a drawn size of 800x600 and a vertical offset of 100. A
-			// click at (400, 400) then maps to pixel (320, 240).
-			double fitScale = Math.Min(ctrlW / imgWidth, ctrlH / imgHeight);
-			double actualW = imgWidth * fitScale;
-			double actualH = imgHeight * fitScale;
-			double offsetX = (ctrlW - actualW) / 2;
-			double offsetY = (ctrlH - actualH) / 2;
-
-			double px = (clickPos.X - offsetX) / fitScale;
-			double py = (clickPos.Y - offsetY) / fitScale;
+			// Maps a control position to a bitmap pixel. SizeImageToViewer draws the image with
+			// Stretch.Fill, so the bitmap covers the whole control and each axis has its own scale.
+			// For example, a 640x512 bitmap in a 480x360 control maps a click at (240, 180) to
+			// pixel (320, 256).
+			double px = clickPos.X * imgWidth / ctrlW;
+			double py = clickPos.Y * imgHeight / ctrlH;
 
 			// 이미지 범위 내로 클램핑
 			int x = Math.Max(0, Math.Min((int)px, imgWidth - 1));

@@ -1105,6 +1105,8 @@ namespace TaskReport
             // listed there (version, company, kind, target, voltage, setting, range Y/N, min, max,
             // rectangle Y/N, color, three offsets, three ARGB colors, font size, opinion).
             // Changing the order or count here breaks reading back saved files.
+            // The report keeps the range flag it writes, as MakeTReport reads it back on reopening.
+            this.TReport.IsRangeAuto = VGlobal.tCFG.UserThermalRangeIndex == 1;
             List<string> tlist = new List<string>
                 {
                     "¤" + VGlobal.TReportVer,
@@ -1166,7 +1168,8 @@ namespace TaskReport
                 safeOpinion = "";
             }
 
-            thermalImage.Description = prefix + safeOpinion + suffix;
+            // IsTReport reads the description field, so it follows what is written.
+            thermalImage.Description = description = prefix + safeOpinion + suffix;
         }
 
         /// <summary>
@@ -1453,6 +1456,8 @@ namespace TaskReport
             if (thermalImage == null || UseThermalTImage == null) return;
 
             bool syncRateEnabled = VGlobal.tCFG != null && VGlobal.tCFG.SyncRateCheck;
+            // 측정점/영역을 그린 영상을 먼저 복제: ResetPanImage는 그림 없는 영상으로 바꾼다
+            var bitmap = (Bitmap)UseThermalTImage.Clone();
 
             // 저장 시점에 pan 복원 (SyncRate 모드에서 보정된 pan을 초기값으로 되돌림)
             if (syncRateEnabled)
@@ -1460,7 +1465,6 @@ namespace TaskReport
             
             try
             {
-                var bitmap = UseThermalTImage;
                 // The saved bitmap is doubled in size. The overlay text is scaled by the width
                 // ratio in TReportInfoDraw so it stays the same relative size.
                 int overWidth = bitmap.Width * 2;
@@ -1480,6 +1484,7 @@ namespace TaskReport
             }
             finally
             {
+                bitmap.Dispose();
                 // 저장 작업이 끝나면 다시 pan 보정 모드로 복귀
                 if (syncRateEnabled)
                     SetPanImage();
@@ -1493,7 +1498,7 @@ namespace TaskReport
         public void ResetSave()
         {
             InvalidateCache();
-            thermalImage.Description = null;
+            thermalImage.Description = description = null;
             // Resets range, palette and description on the SDK object itself. The cache was
             // dropped first so later renders reflect these values.
             thermalImage.Scale.Range = thermalImage.Scale.AutoAdjust;

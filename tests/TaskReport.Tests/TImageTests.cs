@@ -184,6 +184,8 @@ namespace TaskReport.Tests
                 image.GlobalSpotFontSize = 12.5f;
                 image.SetTreportInfo();
                 image.Save();
+                // The open image holds the report it wrote, as reselecting it after the save reads it.
+                Assert.Equal((true, true), (image.IsTReport, image.TReport.IsRangeAuto));
             }
 
             Assert.True(await TImage.CheckIsTReportAsync(path));
@@ -204,6 +206,7 @@ namespace TaskReport.Tests
                 Assert.Equal("27.3 ℃", image.GetPointThermal(new Point(30, 20)));
 
                 image.ResetSave();
+                Assert.False(image.IsTReport);
             }
             Assert.False(await TImage.CheckIsTReportAsync(path));
 
@@ -212,6 +215,26 @@ namespace TaskReport.Tests
             old.MakeTReport("¤ACME¤1¤Panel A¤380V¤Indoor¤old note¤True¤10¤40¤True¤-65536¤");
             Assert.Equal(("ACME", "Indoor", "old note", true, 10.0, 40.0), (old.TReport.Company, old.TReport.MeasureSett, old.TReport.TotalOpinionUserData, old.TReport.IsRangeAuto, old.TReport.RangeMin, old.TReport.RangeMax));
             Assert.Equal((true, -65536), (old.ISRectangle, old.RectangleColor));
+        }
+
+        [Fact]
+        public async Task Save_WithTheConfiguredPan_KeepsTheDrawnArea()
+        {
+            var saved = new byte[2][];
+            foreach (bool sync in new[] { false, true })
+            {
+                VGlobal.tCFG.SyncRateCheck = sync;
+                ThermalJpeg.Write(path, Scene);
+                using (TImage image = await OpenAsync(path))
+                {
+                    image.SetMeasurementRectangle(new Rectangle(10, 10, 20, 12));
+                    image.GetArea1RectanglePointThermalImage(Color.Red);
+                    image.Save();
+                }
+                saved[sync ? 1 : 0] = File.ReadAllBytes(path);
+            }
+            // The pan is 0, so restoring it for the save changes nothing that is drawn.
+            Assert.Equal(saved[0], saved[1]);
         }
 
         [Fact]
