@@ -1185,6 +1185,8 @@ namespace TaskReport
 
 		private void btnOK_Click( object sender , RoutedEventArgs e )
 		{
+			// 새로 만든 업체 이름 배열 등은 닫힐 때 설정에 넣으므로, 저장 전에 먼저 넣는다
+			CustomerDataEdit_Closed( sender , e );
 			if ( GDflag )
 				AppConfigManager.SaveConfiguration();
 			else

@@ -348,9 +348,9 @@ namespace TaskReport
                     // Setting parameters 연결
                     if (dataTag == StringTable.GetString343())
                     {
-                        // Each value goes to both the config and the selected image, so it is used
-                        // for the next images too.
-                        VGlobal.tCFG.Parameter2 = VGlobal.SelectdTImage.Distance = convertedValue;
+                        // The value goes to the config; ApplyThermalParameters below puts it on the
+                        // selected image (the boxes are enabled only while ParameterCheck is on).
+                        VGlobal.tCFG.Parameter2 = convertedValue;
                     }
                     else if (dataTag == StringTable.GetString344())
                     {
@@ -362,20 +362,23 @@ namespace TaskReport
                             tb.Text = StringTable.GetString347();
                             convertedValue = 0.95;
                         }
-                        VGlobal.tCFG.Parameter3 = VGlobal.SelectdTImage.Emissivity = convertedValue;
+                        VGlobal.tCFG.Parameter3 = convertedValue;
                     }
                     else if (dataTag == StringTable.GetString345())
                     {
-                        VGlobal.tCFG.Parameter4 = VGlobal.SelectdTImage.ReflectedTemperature = convertedValue;
+                        VGlobal.tCFG.Parameter4 = convertedValue;
                     }
 
                     // JPEG Mesuarement parameter 내용 수정
                     ApplyThermalParameters();
+                    if (VGlobal.SelectdTImage?.thermalImage == null) return;
                     // The working bitmap is cloned from the SDK image after the parameters are
                     // applied. Spot drawing then starts from a clean image with the new values.
                     VGlobal.SelectdTImage.UseThermalTImage = (System.Drawing.Bitmap)VGlobal.SelectdTImage.thermalImage.Image.Clone();
                     // 변경된 값으로 재측정
                     ThermalImage.Source = ToBitmapSource(VGlobal.SelectdTImage.GetDrawPointThermalImage());
+                    // 다시 잰 측정점 온도와 판정을 보고서 칸에 (저장은 칸의 값을 읽는다)
+                    UpdateReportFields();
                 }
                 catch (Exception ex)
                 {

@@ -440,6 +440,8 @@ namespace TaskReport
 		{
 			if (e.ChangedButton != MouseButton.Middle) return;
 
+			// 350 ms 전에 떼면 길게 누르기가 아니다
+			StopHoldTimer();
 			EndPan();
 			e.Handled = true;
 		}
@@ -931,7 +933,10 @@ namespace TaskReport
 				CustomerDataEdit opinionEdit = new CustomerDataEdit();
 				opinionEdit.Owner = this;
 
+				// 편집창이 업체/측정대상 칸을 채우는 동안 선택 변경 처리기가 설정에 쓰지 않도록
+				ignoreTextChanges = true;
 				var dlgResult = opinionEdit.ShowDialog();
+				ignoreTextChanges = false;
 				// The report pane is rebuilt only when the dialog returns true, so cancelling
 				// leaves the fields unchanged.
 				if (dlgResult == true)

@@ -469,6 +469,7 @@ public partial class MainWindow : Window
         VGlobal.SelectdTImage.UseThermalTImage = (Bitmap)VGlobal.SelectdTImage.thermalImage.Image.Clone();
         ThermalImage.Source = ConvertBitmapWithFallback(
             VGlobal.SelectdTImage.GetDrawPointThermalImage());
+        UpdateReportFields();
     }
 
     private void OnMsxToggled(object sender, RoutedEventArgs e)

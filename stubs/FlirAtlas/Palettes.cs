@@ -35,7 +35,7 @@ namespace Flir.Atlas.Image.Palettes
         {
             new Palette("Iron", Color.FromArgb(0, 0, 0), Color.FromArgb(40, 0, 140), Color.FromArgb(190, 0, 130), Color.FromArgb(240, 90, 0), Color.FromArgb(255, 200, 0), Color.FromArgb(255, 255, 255)),
             new Palette("Rainbow", Color.FromArgb(0, 0, 128), Color.FromArgb(0, 0, 255), Color.FromArgb(0, 255, 255), Color.FromArgb(0, 255, 0), Color.FromArgb(255, 255, 0), Color.FromArgb(255, 0, 0), Color.FromArgb(255, 255, 255)),
-            new Palette("Grey", Color.FromArgb(0, 0, 0), Color.FromArgb(255, 255, 255)),
+            new Palette("Gray", Color.FromArgb(0, 0, 0), Color.FromArgb(255, 255, 255)),
             new Palette("HighContrast", Color.FromArgb(0, 0, 0), Color.FromArgb(0, 0, 255), Color.FromArgb(0, 255, 0), Color.FromArgb(255, 255, 0), Color.FromArgb(255, 0, 0), Color.FromArgb(255, 0, 255), Color.FromArgb(255, 255, 255)),
             new Palette("Arctic", Color.FromArgb(0, 0, 40), Color.FromArgb(0, 60, 160), Color.FromArgb(80, 180, 255), Color.FromArgb(255, 160, 0), Color.FromArgb(255, 255, 120)),
             new Palette("Lava", Color.FromArgb(0, 0, 0), Color.FromArgb(30, 60, 90), Color.FromArgb(150, 0, 0), Color.FromArgb(255, 120, 0), Color.FromArgb(255, 255, 200)),
