@@ -64,7 +64,7 @@ namespace TaskReport
 
             if (string.IsNullOrEmpty(input))
             {
-                MessageBox.Show(this, " Է .", " Ȯ", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(this, "폴더 이름을 입력해 주세요.", "입력 확인", MessageBoxButton.OK, MessageBoxImage.Warning);
                 inputBox.Focus();
                 return;
             }
@@ -79,8 +79,8 @@ namespace TaskReport
                 string badChars = string.Join(" ", invalidChars.Where(c => !char.IsControl(c)));
 
                 MessageBox.Show(this,
-                    " : " + badChars,
-                    " ", MessageBoxButton.OK, MessageBoxImage.Error);
+                    "폴더 이름에 쓸 수 없는 문자가 있습니다: " + badChars,
+                    "이름 오류", MessageBoxButton.OK, MessageBoxImage.Error);
 
                 inputBox.Focus();
                 return;
