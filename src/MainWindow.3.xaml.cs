@@ -504,6 +504,8 @@ namespace TaskReport
                 mergedDictionaries.Insert(0, newDictionary);
 
                 UpdateBackground();
+                // The inspector fields hold the old theme's brush as a fixed foreground.
+                ApplyPlaceholderStyles();
             }
             catch (Exception tException)
             {

@@ -331,6 +331,7 @@ namespace App.Resources
         public static string GetString378() => "필수 파일을 확인하지 못했습니다.\n";
 
         // 카메라 드라이버 확인과 설치
+        // 202, 380-383: stubs/CameraDriverSetup registers the stand-in driver under the same strings.
         public static string GetString379() => @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{6F2C1B9A-4E3D-4A7B-9C51-2D8E0F3A7B64}";
         public static string GetString380() => "UninstallString";
         public static string GetString381() => @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{6F2C1B9A-4E3D-4A7B-9C51-2D8E0F3A7B64}";
