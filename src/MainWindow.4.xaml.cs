@@ -927,16 +927,7 @@ namespace TaskReport
                 try
                 {
                     thumbnailCache.Remove(filePath);
-                    BitmapImage bmp = new BitmapImage();
-                    bmp.BeginInit();
-                    bmp.UriSource = new Uri(filePath);
-                    // Decoding at 150 pixels wide keeps memory low; OnLoad together with
-                    // IgnoreImageCache reads the file again now and does not hold it open.
-                    bmp.DecodePixelWidth = 150;
-                    bmp.CacheOption = BitmapCacheOption.OnLoad;
-                    bmp.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-                    bmp.EndInit();
-                    bmp.Freeze();
+                    BitmapImage bmp = DecodeThumbnail(filePath);
 
                     thumbnailCache.Add(filePath, bmp);
                     anchor.Thumbnail = bmp;

@@ -88,8 +88,8 @@ namespace TaskReport.Services
         }
 
         /// <summary>
-        /// Memory first, then the disk cache, then the file decoded 150 px wide (as RefreshThumbnail
-        /// does) and frozen so the UI thread can use it; a decoded thumbnail is stored in both caches.
+        /// Memory first, then the disk cache, then the file decoded by DecodeThumbnail; a decoded
+        /// thumbnail is stored in both caches.
         /// </summary>
         public BitmapImage? GetOrAdd(string path)
         {
@@ -98,18 +98,29 @@ namespace TaskReport.Services
             image = diskCache.GetFromDiskCache(path);
             if (image == null)
             {
-                image = new BitmapImage();
-                image.BeginInit();
-                image.UriSource = new Uri(path);
-                image.DecodePixelWidth = 150;
-                image.CacheOption = BitmapCacheOption.OnLoad;
-                image.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-                image.EndInit();
-                image.Freeze();
+                image = DecodeThumbnail(path);
                 diskCache.SaveToDiskCache(path, image);
             }
             Add(path, image);
             return image;
+        }
+
+        /// <summary>
+        /// The file decoded 150 px wide and frozen, so any thread can use it.
+        /// </summary>
+        public static BitmapImage DecodeThumbnail(string path)
+        {
+            BitmapImage bmp = new BitmapImage();
+            bmp.BeginInit();
+            bmp.UriSource = new Uri(path);
+            // Decoding at 150 pixels wide keeps memory low; OnLoad together with
+            // IgnoreImageCache reads the file again now and does not hold it open.
+            bmp.DecodePixelWidth = 150;
+            bmp.CacheOption = BitmapCacheOption.OnLoad;
+            bmp.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
+            bmp.EndInit();
+            bmp.Freeze();
+            return bmp;
         }
 
         public void Clear()
