@@ -102,8 +102,9 @@ namespace TaskReport
                 RotateBackupConfigFilesIfNeeded();
                 SerializeAndSaveConfig(JsonSerializer.Serialize(VGlobal.tCFG, CreateJsonOptions()));
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                ReportConfigErrorAndRestoreAutomatically(StringTable.GetString37(), JsonConfigPath + StringTable.GetString7() + exception.Message);
             }
         }
 
@@ -622,6 +623,9 @@ namespace TaskReport
                 }
                 VGlobal.tCFG.SelectTargetCompanyValue = VGlobal.tCFG.TargetCompanyDic[VGlobal.tCFG.TargetCompanyNameList[selectedIndex]];
             }
+            // A selection read from the file is a separate copy; the dictionary's entry takes its
+            // place, so the normalized lists and later edits are the ones in use.
+            else { VGlobal.tCFG.SelectTargetCompanyValue = VGlobal.tCFG.TargetCompanyDic[VGlobal.tCFG.SelectTargetCompanyValue.Name]; }
 
             // Runs last so the top-level lists reflect the final selected company.
             RebuildCurrentTargetCompanyRuntime();
@@ -801,8 +805,9 @@ namespace TaskReport
             company.UseVolTageList ??= [];
 
             // The flag is inserted at the same index as the target so that flag n keeps pairing
-            // with target n; Math.Min keeps the insert legal when the flag list is shorter than
-            // the target list, for example an index of 2 with only 1 flag inserts at 1.
+            // with target n; a shorter flag list is first padded with the defaults of the targets
+            // before that index, for example an index of 2 with only 1 flag adds one default.
+            while (company.UseVolTageList.Count < insertIndex) { company.UseVolTageList.Add(GetDefaultVoltageUsageFlagForTarget(company.MeasureTargetList[company.UseVolTageList.Count])); }
             int useFlagInsertIndex = Math.Min(insertIndex, company.UseVolTageList.Count);
             company.UseVolTageList.Insert(useFlagInsertIndex, StringTable.GetString57());
         }

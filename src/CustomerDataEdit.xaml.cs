@@ -257,9 +257,11 @@ namespace TaskReport
 			if ( targetCompany.UseVolTageList == null )
 				targetCompany.UseVolTageList = new List< string >();
 
-			// The voltage list may be shorter than the measure list here, so the insert index is
-			// clamped to keep Insert in range. In that case the pair can be misaligned until the
-			// padding loop runs.
+			// The voltage list may be shorter than the measure list here, so it is first padded
+			// with the defaults of the measures before the insert index, keeping each pair aligned;
+			// the clamp then no longer moves the insert.
+			while ( targetCompany.UseVolTageList.Count < targetInsertIdx )
+				targetCompany.UseVolTageList.Add( DefaultMeasureUseVoltage( targetCompany.MeasureTargetList[ targetCompany.UseVolTageList.Count ] ) );
 			int safeIdx = Math.Min( targetInsertIdx , targetCompany.UseVolTageList.Count );
 			targetCompany.UseVolTageList.Insert( safeIdx , StringTable.GetString57() );
 		}
@@ -488,9 +490,10 @@ namespace TaskReport
 			// 추가정보 텍스트의 내용이 변경될 때, 선택한 측정대상의 사용전압 업데이트
 			string changedText = CustomUsageBox.Text;
 
-			// Every keystroke writes straight into the voltage list, including the text set
-			// programmatically by ApplyKindLabelByVoltage.
-			if ( selectedValue != null && MeasureList.SelectedIndex >= 0 && MeasureList.SelectedIndex < selectedValue.UseVolTageList.Count )
+			// Every keystroke writes straight into the voltage list while the box is shown, including
+			// the text set programmatically by ApplyKindLabelByVoltage; clearing the hidden box for a
+			// preset voltage leaves the stored value alone.
+			if ( CustomUsageBox.Visibility == Visibility.Visible && selectedValue != null && MeasureList.SelectedIndex >= 0 && MeasureList.SelectedIndex < selectedValue.UseVolTageList.Count )
 			{
 				selectedValue.UseVolTageList[ MeasureList.SelectedIndex ] = changedText;
 				MainWindow main = System.Windows.Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();

@@ -323,8 +323,15 @@ namespace TaskReport
             {
                 // The file is opened with the shell's default program. Disposing the Process
                 // releases only the handle and does not close the program.
-                using (Process proc = Process.Start(VGlobal.SelectdTImage.FullFilePath))
+                try
                 {
+                    using (Process proc = Process.Start(VGlobal.SelectdTImage.FullFilePath))
+                    {
+                    }
+                }
+                catch (Exception ex)
+                {
+                    System.Windows.MessageBox.Show(ex.Message, StringTable.GetString282(), MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }

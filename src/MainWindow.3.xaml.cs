@@ -355,10 +355,13 @@ namespace TaskReport
                 tTargetCompany.UseVolTageList = new List<string>();
             }
 
-            // The insert point is capped at the current voltage count, because Insert throws when
-            // the index is past the end. For example, with insert index 4 and 2 voltages, it
-            // inserts at 2. The padding that follows in EnsureMeasureTargets puts the rest back in
-            // line.
+            // A shorter voltage list is first padded with the defaults of the targets before the
+            // insert point, so the new voltage lands beside its target; for example, with insert
+            // index 4 and 2 voltages, two defaults are added and it inserts at 4.
+            while (tTargetCompany.UseVolTageList.Count < vInsertIndex)
+            {
+                tTargetCompany.UseVolTageList.Add(VoltageForTarget(tTargetCompany.MeasureTargetList[tTargetCompany.UseVolTageList.Count]));
+            }
             int vSafeUseVoltageInsertIndex = Math.Min(vInsertIndex, tTargetCompany.UseVolTageList.Count);
             tTargetCompany.UseVolTageList.Insert(vSafeUseVoltageInsertIndex, StringTable.GetString57());
 
@@ -861,7 +864,7 @@ namespace TaskReport
                     }
 
                     // 현재 열린 이미지가 변경될 폴더에 있으면 닫기
-                    if (VGlobal.SelectdTImage != null && !string.IsNullOrEmpty(VGlobal.SelectdTImage.FullFilePath) && VGlobal.SelectdTImage.FullFilePath.StartsWith(vOldPath, StringComparison.OrdinalIgnoreCase))
+                    if (VGlobal.SelectdTImage != null && !string.IsNullOrEmpty(VGlobal.SelectdTImage.FullFilePath) && VGlobal.SelectdTImage.FullFilePath.StartsWith(vOldPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                     {
                         DrawChartAndThumbnails();
                     }
@@ -874,12 +877,12 @@ namespace TaskReport
 
                     UpdateChildFolderTags(tSelectedItem, vOldPath, vNewPath);
 
-                    // The job-path checks use a plain prefix, so a sibling folder whose name
-                    // begins with the old folder's name also matches. The replacement below also
-                    // swaps every occurrence of the old path, not only the prefix.
-                    if (AppPaths.JobFolderPath.StartsWith(vOldPath, StringComparison.OrdinalIgnoreCase))
+                    // The job-path check compares whole folder names, so a sibling folder whose
+                    // name begins with the old folder's name does not match. Only the leading old
+                    // path is replaced.
+                    if ((AppPaths.JobFolderPath + Path.DirectorySeparatorChar).StartsWith(vOldPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                     {
-                        string vNewJobPath = AppPaths.JobFolderPath.Replace(vOldPath, vNewPath);
+                        string vNewJobPath = vNewPath + AppPaths.JobFolderPath.Substring(vOldPath.Length);
                         AppPaths.JobFolderPath = vNewJobPath;
                         pathTextBlock.Text = vNewJobPath;
                         thumbnails.Clear();
@@ -937,14 +940,14 @@ namespace TaskReport
                 try
                 {
                     // 현재 열린 이미지가 삭제될 폴더에 있으면 닫기
-                    if (VGlobal.SelectdTImage != null && !string.IsNullOrEmpty(VGlobal.SelectdTImage.FullFilePath) && VGlobal.SelectdTImage.FullFilePath.StartsWith(vFolderPath, StringComparison.OrdinalIgnoreCase))
+                    if (VGlobal.SelectdTImage != null && !string.IsNullOrEmpty(VGlobal.SelectdTImage.FullFilePath) && VGlobal.SelectdTImage.FullFilePath.StartsWith(vFolderPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                     {
                         DrawChartAndThumbnails();
                     }
 
                     Directory.Delete(vFolderPath, true);
 
-                    if (AppPaths.JobFolderPath.StartsWith(vFolderPath, StringComparison.OrdinalIgnoreCase))
+                    if ((AppPaths.JobFolderPath + Path.DirectorySeparatorChar).StartsWith(vFolderPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                     {
                         AppPaths.JobFolderPath = string.Empty;
                         scanCancellation?.Cancel();

@@ -742,7 +742,8 @@ namespace TaskReport
             // before the next pass starts.
             foreach (string candidate in candidates)
             {
-                string matchedCompanyName = VGlobal.tCFG.TargetCompanyNameList.FirstOrDefault(targetCompany =>
+                // An entry equal to the candidate wins over an earlier one that only contains it.
+                string matchedCompanyName = VGlobal.tCFG.TargetCompanyNameList.FirstOrDefault(targetCompany => targetCompany == candidate) ?? VGlobal.tCFG.TargetCompanyNameList.FirstOrDefault(targetCompany =>
                     IsSameCompany(candidate, targetCompany));
 
                 if (!string.IsNullOrWhiteSpace(matchedCompanyName))

@@ -203,8 +203,8 @@ namespace TaskReport
             // 일자: TReportDate_ToggleButtion의 IsChecked에 따라서 선택한 날짜를 적용할 것인지, 이미지 시간으로 적용할 것인지 결정 하여 값 할당
             if(TReportDate_ToggleButtion.IsChecked == true)
             {
-				// SelectedDate.Value requires a date to be picked whenever the toggle is on.
-				VGlobal.SelectdTImage.TReport.ReportMakeDate = ReportMakeDate_DatePicker.SelectedDate.Value;
+				// With no date picked, today is used, as for the stored report date.
+				VGlobal.SelectdTImage.TReport.ReportMakeDate = ReportMakeDate_DatePicker.SelectedDate ?? DateTime.Today;
             }
 			else
             {

@@ -1484,10 +1484,14 @@ namespace TaskReport
             }
             finally
             {
-                bitmap.Dispose();
-                // 저장 작업이 끝나면 다시 pan 보정 모드로 복귀
+                // 저장 작업이 끝나면 다시 pan 보정 모드로 복귀하고, 그려 둔 영상을 다시 보여 준다
                 if (syncRateEnabled)
+                {
                     SetPanImage();
+                    UseThermalTImage = bitmap;
+                }
+                else
+                    bitmap.Dispose();
             }
         }
 

@@ -53,8 +53,8 @@ namespace TaskReport
                         }
 
                         // The state is restored even when size or position were rejected; a stored
-                        // Maximized still maximizes.
-                        window.WindowState = (WindowState)state;
+                        // Maximized still maximizes, while a stored Minimized opens normally.
+                        if ((WindowState)state != WindowState.Minimized) window.WindowState = (WindowState)state;
                     }
                 }
             }

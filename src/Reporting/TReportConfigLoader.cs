@@ -267,9 +267,9 @@ namespace Reporting
             for (int i = 0; i < companyNames.Length; i++)
             {
                 string name = companyNames[i];
-                // The legacy format keeps one target list per company index, falling back to the
-                // shared global list.
-                List<string> measureTargets = GetValue(settings, string.Format(StringTable.GetString151(), i), TaskReport.VGlobal.MeasureTargetList);
+                // The legacy format keeps one target list per company index, falling back to a
+                // copy of the shared global list.
+                List<string> measureTargets = GetValue(settings, string.Format(StringTable.GetString151(), i), TaskReport.VGlobal.MeasureTargetList.ToList());
                 TaskReport.VGlobal.tCFG.TargetCompanyDic[name] = new TargetCompany
                 {
                     Name = name,

@@ -64,6 +64,8 @@ namespace TaskReport.Tests
 
             Assert.Equal(saved, Dump(VGlobal.tCFG));
             Assert.Equal(folder, AppPaths.JobFolderPath);
+            // The selected company is the dictionary's entry, so edits to either reach both.
+            Assert.Same(VGlobal.tCFG.TargetCompanyDic["B"], VGlobal.tCFG.SelectTargetCompanyValue);
             Assert.Empty(Shown);
 
             string[] lines = ReportFormatter.BuildReportSummary("T", VGlobal.tCFG).Split(new[] { Environment.NewLine }, StringSplitOptions.None);
@@ -113,6 +115,12 @@ namespace TaskReport.Tests
             Assert.Equal(new[] { "C1" }, VGlobal.tCFG.TargetCompanyNameList);
             Assert.Equal(new[] { "a", "b", "c", "d" }, VGlobal.tCFG.TargetCompanyKindList);
             Assert.Contains("t2", VGlobal.tCFG.MeasureTargetList);
+
+            // Companies of the older name-list layout without their own targets each get a copy.
+            File.WriteAllText(iniPath, "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
+                "<add key=\"" + StringTable.GetString150() + "\" value=\"A¤B\" /></appSettings></configuration>");
+            TReportConfig legacy = new TReportConfigLoader(iniPath).Load();
+            Assert.NotSame(legacy.TargetCompanyDic["A"].MeasureTargetList, legacy.TargetCompanyDic["B"].MeasureTargetList);
         }
 
         [Fact]

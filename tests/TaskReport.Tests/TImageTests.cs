@@ -230,6 +230,7 @@ namespace TaskReport.Tests
                     image.SetMeasurementRectangle(new Rectangle(10, 10, 20, 12));
                     image.GetArea1RectanglePointThermalImage(Color.Red);
                     image.Save();
+                    image.Save();   // saved again, as after a further edit of the report fields
                 }
                 saved[sync ? 1 : 0] = File.ReadAllBytes(path);
             }
