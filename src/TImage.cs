@@ -319,8 +319,8 @@ namespace TaskReport
             {
                 // Keeps a copy of the range stored in the file. The "automatic" branch of
                 // SetThermalRangeAdjust restores it.
-                Range<double> setRanage = thermalImage.Scale.Range;
-                initRenge = new Range<double>(setRanage.Minimum, setRanage.Maximum);
+                Range<double> fileRange = thermalImage.Scale.Range;
+                initRenge = new Range<double>(fileRange.Minimum, fileRange.Maximum);
             }
             // Must run before SetPalette, which falls back to initPalette when the configured
             // index is 0 or out of range.
@@ -562,9 +562,9 @@ namespace TaskReport
                     // With no spots, the current thermal bitmap is returned without redrawing, and
                     // the report temperatures and verdict are left unchanged.
                     if (spotlist == null || spotlist.Count < 1) return UseThermalTImage;
-                    var tmptlist = new List<double>();
+                    var temperatures = new List<double>();
                     using (Icon icon = (Icon)Resources2.PT1.Clone())
-                    using (var nfont = new Font(new FontFamily(TCommon.ENG_FONT), PtFontSize, GraphicsUnit.Point))
+                    using (var nameFont = new Font(new FontFamily(TCommon.ENG_FONT), PtFontSize, GraphicsUnit.Point))
                     {
                         canvas = DefaultThermalTImage;
                         if (canvas != null)
@@ -580,17 +580,17 @@ namespace TaskReport
                                         var name = spotlist[i].Name;
                                         var mspot = spotlist[i];
                                         var pt = mspot.Point;
-                                        var tmpt = Math.Round(spotlist[i].Value.Value, 1);
-                                        tmptlist.Add(tmpt);
+                                        var temperature = Math.Round(spotlist[i].Value.Value, 1);
+                                        temperatures.Add(temperature);
                                         switch (i)
                                         {
                                             case 0:
                                                 {
-                                                    SizeF tsize = g.MeasureString(name, nfont);
+                                                    SizeF tsize = g.MeasureString(name, nameFont);
                                                     // Spot 1's label goes to the left of the point,
                                                     // centred vertically.
                                                     pt = new Point((int)(mspot.X - tsize.Width - 7), (int)(mspot.Y - tsize.Height / 2));
-                                                    this.TReport.ThermalPoint1 = string.Format("{0}", tmpt);
+                                                    this.TReport.ThermalPoint1 = string.Format("{0}", temperature);
                                                     break;
                                                 }
                                             case 1:
@@ -601,20 +601,20 @@ namespace TaskReport
                                                     // left, avoiding a divide by zero. Otherwise the
                                                     // label sits above the point.
                                                     int ratio = mspot.X == spotlist[0].X ? 1 : Math.Abs((mspot.Y - spotlist[0].Y) / (mspot.X - spotlist[0].X));
-                                                    SizeF tsize = g.MeasureString(name, nfont);
+                                                    SizeF tsize = g.MeasureString(name, nameFont);
                                                     if (ratio >= 1)
                                                         pt = new Point((int)(mspot.X - tsize.Width - 5), (int)(mspot.Y - tsize.Height / 2));
                                                     else
                                                         pt = new Point((int)(mspot.X - tsize.Width / 2), (int)(mspot.Y - tsize.Height - 5));
-                                                    this.TReport.ThermalPoint2 = string.Format("{0}", tmpt);
+                                                    this.TReport.ThermalPoint2 = string.Format("{0}", temperature);
                                                     break;
                                                 }
                                             case 2:
                                                 {
-                                                    SizeF tsize = g.MeasureString(name, nfont);
+                                                    SizeF tsize = g.MeasureString(name, nameFont);
                                                     // Spot 3's label goes to the right of the point.
                                                     pt = new Point(mspot.X + 7, (int)(mspot.Y - tsize.Height / 2));
-                                                    this.TReport.ThermalPoint3 = string.Format("{0}", tmpt);
+                                                    this.TReport.ThermalPoint3 = string.Format("{0}", temperature);
                                                     break;
                                                 }
                                         }
@@ -647,7 +647,7 @@ namespace TaskReport
                     // The difference and verdict need at least two temperatures. With a single
                     // spot the previous report values are kept.
                     if (spotlist.Count >= 2)
-                        SetDTReportResult(tmptlist);
+                        SetDTReportResult(temperatures);
                 }
                 catch (Exception)
                 {
@@ -700,7 +700,7 @@ namespace TaskReport
         /// <summary>
         /// 구역 측정 사각형의 최고/최저/평균 온도 표시
         /// </summary>
-        public Bitmap GetArea1RectanglePointThermalImage(Color SelRetColor)
+        public Bitmap GetArea1RectanglePointThermalImage(Color rectangleColor)
         {
             lock (imageLock)
             {
@@ -708,12 +708,12 @@ namespace TaskReport
                 if (meas.MeasurementRectangles.Count == 0)
                     return UseThermalTImage;
 
-                var smd = meas.MeasurementRectangles[0];
-                double ptmax = Math.Round(smd.Max.Value, 1);
-                double ptmin = Math.Round(smd.Min.Value, 1);
-                double ptavg = Math.Round(smd.Average.Value, 1);
-                System.Drawing.Point maxpt = smd.HotSpot;
-                System.Drawing.Point minpt = smd.ColdSpot;
+                var measurementRectangle = meas.MeasurementRectangles[0];
+                double ptmax = Math.Round(measurementRectangle.Max.Value, 1);
+                double ptmin = Math.Round(measurementRectangle.Min.Value, 1);
+                double ptavg = Math.Round(measurementRectangle.Average.Value, 1);
+                System.Drawing.Point maxpt = measurementRectangle.HotSpot;
+                System.Drawing.Point minpt = measurementRectangle.ColdSpot;
                 var rectangle = meas.MeasurementRectangles[0].Rectangle;
                 Bitmap inputImage = DefaultThermalTImage;
                 try
@@ -722,20 +722,20 @@ namespace TaskReport
                     {
                         Color avgOutlineColor = Color.White;
                     // 선택 색상이 노란색 계열이거나, 흑백(흰색/회색) 계열일 경우 가독성을 위해 테두리를 검은색으로 변경
-                    bool isYellowish = SelRetColor.R > 200 && SelRetColor.G > 200 && SelRetColor.B < 100 ||
-                                       SelRetColor.ToKnownColor() == KnownColor.Yellow ||
-                                       SelRetColor.Name.Equals("Yellow", StringComparison.OrdinalIgnoreCase);
+                    bool isYellowish = rectangleColor.R > 200 && rectangleColor.G > 200 && rectangleColor.B < 100 ||
+                                       rectangleColor.ToKnownColor() == KnownColor.Yellow ||
+                                       rectangleColor.Name.Equals("Yellow", StringComparison.OrdinalIgnoreCase);
 
-                    bool isGrayscale = (Math.Abs(SelRetColor.R - SelRetColor.G) < 20 &&
-                                        Math.Abs(SelRetColor.G - SelRetColor.B) < 20 &&
-                                        Math.Abs(SelRetColor.R - SelRetColor.B) < 20) || // RGB 성분 차이가 20 미만이면 흑백/회색 계열
-                                        SelRetColor.Name.Contains(StringTable.GetString176()) ||
-                                        SelRetColor.Name.Contains("Gray");               // 회색
+                    bool isGrayscale = (Math.Abs(rectangleColor.R - rectangleColor.G) < 20 &&
+                                        Math.Abs(rectangleColor.G - rectangleColor.B) < 20 &&
+                                        Math.Abs(rectangleColor.R - rectangleColor.B) < 20) || // RGB 성분 차이가 20 미만이면 흑백/회색 계열
+                                        rectangleColor.Name.Contains(StringTable.GetString176()) ||
+                                        rectangleColor.Name.Contains("Gray");               // 회색
 
                     // 명시적 흑색 체크
-                    bool isBlack = (SelRetColor.R < 40 && SelRetColor.G < 40 && SelRetColor.B < 40) ||
-                                   SelRetColor.ToKnownColor() == KnownColor.Black ||
-                                   SelRetColor.Name.Equals("Black", StringComparison.OrdinalIgnoreCase);
+                    bool isBlack = (rectangleColor.R < 40 && rectangleColor.G < 40 && rectangleColor.B < 40) ||
+                                   rectangleColor.ToKnownColor() == KnownColor.Black ||
+                                   rectangleColor.Name.Equals("Black", StringComparison.OrdinalIgnoreCase);
 
                     // Yellow and gray selections get a black outline. Black itself also matches
                     // the gray test, so it is excluded here to keep its white outline.
@@ -745,11 +745,11 @@ namespace TaskReport
                     }
 
                     Color outlineColor = avgOutlineColor;
-                        using (Pen penTh = new Pen(outlineColor, 3))
-                        using (Pen penTC = new Pen(SelRetColor, 1.8f))
+                        using (Pen outlinePen = new Pen(outlineColor, 3))
+                        using (Pen colorPen = new Pen(rectangleColor, 1.8f))
                         {
-                            dG.DrawRectangle(penTh, rectangle);
-                            dG.DrawRectangle(penTC, rectangle);
+                            dG.DrawRectangle(outlinePen, rectangle);
+                            dG.DrawRectangle(colorPen, rectangle);
                         }
                         using (Font font = new Font(new FontFamily(TCommon.ENG_FONT), PtFontSize))
                         using (Brush blackBrush = new SolidBrush(Color.Black))
@@ -801,11 +801,11 @@ namespace TaskReport
                 // Clears every measurement, then re-adds all hot spots collected so far as spots.
                 // The list keeps growing, and SetSpot silently ignores entries after the third.
                 thermalImage.Measurements.Clear();
-                var dt = thermalImage.Measurements.AddRectangle(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
-                rectangleHotSpotPointList.Add(dt.HotSpot);  // hot스팟 모아놓기
+                var measurementRectangle = thermalImage.Measurements.AddRectangle(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
+                rectangleHotSpotPointList.Add(measurementRectangle.HotSpot);  // hot스팟 모아놓기
                 this.SpotClear();
-                foreach (var tdv in rectangleHotSpotPointList)  // hot 스팟만 재설정
-                    SetSpot(tdv);
+                foreach (var hotSpot in rectangleHotSpotPointList)  // hot 스팟만 재설정
+                    SetSpot(hotSpot);
                 return DrawSpotPointThermalImage();
             }
         }
@@ -813,28 +813,28 @@ namespace TaskReport
         /// <summary>
         /// 보고서 변수 - 온도 밸런스 결과 저장
         /// </summary>
-        private void SetDTReportResult(List<double> tmptlist)
+        private void SetDTReportResult(List<double> temperatures)
         {
             double diff = 0;
-            if (tmptlist != null && tmptlist.Count > 0)
+            if (temperatures != null && temperatures.Count > 0)
             {
                 // The difference is max − min of the given values, rounded to 0.1. An empty or
                 // null list gives 0, which is judged normal.
-                diff = Math.Round(tmptlist.Max() - tmptlist.Min(), 1);
+                diff = Math.Round(temperatures.Max() - temperatures.Min(), 1);
             }
             this.TReport.DiffTemp = string.Format("{0}", diff);
-            double tnThreshold = VGlobal.tCFG != null ? VGlobal.tCFG.TempNormalThreshold : 5.0;
-            double twThreshold = VGlobal.tCFG != null ? VGlobal.tCFG.TempWarningThreshold : 10.0;
+            double normalThreshold = VGlobal.tCFG != null ? VGlobal.tCFG.TempNormalThreshold : 5.0;
+            double warningThreshold = VGlobal.tCFG != null ? VGlobal.tCFG.TempWarningThreshold : 10.0;
 
             // diff ≤ normal threshold is normal, under the warning threshold is caution, otherwise
             // alert. With the defaults 5/10, a diff of 7.3 is caution and 10.0 is alert.
-            if (diff <= tnThreshold)
+            if (diff <= normalThreshold)
                 this.TReport.TempResult = "정상";
-            else if (diff > tnThreshold && diff < twThreshold)
+            else if (diff > normalThreshold && diff < warningThreshold)
             {
                 this.TReport.TempResult = "주의";
             }
-            else if (diff >= twThreshold)
+            else if (diff >= warningThreshold)
             {
                 this.TReport.TempResult = "경계";
             }
@@ -1107,7 +1107,7 @@ namespace TaskReport
             // Changing the order or count here breaks reading back saved files.
             // The report keeps the range flag it writes, as MakeTReport reads it back on reopening.
             this.TReport.IsRangeAuto = VGlobal.tCFG.UserThermalRangeIndex == 1;
-            List<string> tlist = new List<string>
+            List<string> fields = new List<string>
                 {
                     "¤" + VGlobal.TReportVer,
                     this.TReport.Company??"",
@@ -1140,7 +1140,7 @@ namespace TaskReport
             // first marker.
             string finalOpinion = saved + "¶¶" + userData;
 
-            string prefix = string.Join(TCommon.ARRANGE_VAL3, tlist) + TCommon.ARRANGE_VAL3;
+            string prefix = string.Join(TCommon.ARRANGE_VAL3, fields) + TCommon.ARRANGE_VAL3;
             string suffix = TCommon.TR;
             // The whole description is capped at 500 UTF-8 bytes. The prefix and suffix are
             // counted first, and only the opinion is shortened to fit. Example: if the prefix and
@@ -1555,8 +1555,8 @@ namespace TaskReport
                 SizeF size = new SizeF();
                 // The font is scaled by output width over the original width. Example: a 2× bitmap
                 // doubles the point size.
-                float iRate = (float)bitmap.Width / Width;
-                msgSize = msgSize * FontResolution * iRate; // 이미지에 맞는 글씨크기 계산
+                float widthRatio = (float)bitmap.Width / Width;
+                msgSize = msgSize * FontResolution * widthRatio; // 이미지에 맞는 글씨크기 계산
                 using (Graphics dG = Graphics.FromImage(bitmap))
                 using (Font font = new Font(TCommon.ENG_FONT, msgSize, GraphicsUnit.Point))
                 using (Brush blackBrush = new SolidBrush(Color.FromArgb(200, 55, 55, 55)))
@@ -1585,9 +1585,9 @@ namespace TaskReport
 
                 Point msgPt1 = new Point(); 
                 SizeF size = new SizeF();
-                float iRate = (float)bitmap.Width / Width;
+                float widthRatio = (float)bitmap.Width / Width;
                 // Truncated to an integer, unlike in BitmapDrawText and TReportResetDraw.
-                msgSize = (int)(msgSize * FontResolution * iRate); // 이미지에 맞는 글씨크기 계산
+                msgSize = (int)(msgSize * FontResolution * widthRatio); // 이미지에 맞는 글씨크기 계산
 
                 using (Graphics dG = Graphics.FromImage(bitmap))
                 using (Brush blackBrush = new SolidBrush(Color.FromArgb(200, 55, 55, 55)))
@@ -1598,15 +1598,15 @@ namespace TaskReport
                     //편명    
                     using (Font font1 = new Font(StringTable.GetString210(), msgSize, FontStyle.Bold, GraphicsUnit.Point))
                     {
-                        string addtionS;
+                        string kindPhrase;
                         switch (this.TReport.ReportKind)
                         {
-                            case 0: addtionS = TCommon.ADDITION_S1; break;
-                            case 1: addtionS = TCommon.ADDITION_S2; break;
-                            default: addtionS = TCommon.ADDITION_S3; break;
+                            case 0: kindPhrase = TCommon.ADDITION_S1; break;
+                            case 1: kindPhrase = TCommon.ADDITION_S2; break;
+                            default: kindPhrase = TCommon.ADDITION_S3; break;
                         }
 
-                        string message = string.Format(TCommon.TREPORT_MSG0, this.TReport.Company, addtionS);
+                        string message = string.Format(TCommon.TREPORT_MSG0, this.TReport.Company, kindPhrase);
                         size = dG.MeasureString(message, font1);
                         dG.FillRectangle(blackBrush, msgPt1.X, msgPt1.Y, size.Width, size.Height);  // 배경
                         dG.DrawString(message, font1, whiteSmokeBrush, msgPt1);                  // 글씨
@@ -1652,8 +1652,8 @@ namespace TaskReport
 
                 Point msgPt1;
                 SizeF size = new SizeF();
-                float iRate = (float)bitmap.Width / Width;
-                msgSize = msgSize * FontResolution * iRate; // 이미지에 맞는 글씨크기 계산
+                float widthRatio = (float)bitmap.Width / Width;
+                msgSize = msgSize * FontResolution * widthRatio; // 이미지에 맞는 글씨크기 계산
 
 
                 using (Graphics dG = Graphics.FromImage(bitmap))
