@@ -720,7 +720,7 @@ namespace TaskReport
                 {
                     using (Graphics dG = Graphics.FromImage(inputImage))
                     {
-                        Color avgOutlineColor = Color.White;
+                        Color outlineColor = Color.White;
                     // 선택 색상이 노란색 계열이거나, 흑백(흰색/회색) 계열일 경우 가독성을 위해 테두리를 검은색으로 변경
                     bool isYellowish = rectangleColor.R > 200 && rectangleColor.G > 200 && rectangleColor.B < 100 ||
                                        rectangleColor.ToKnownColor() == KnownColor.Yellow ||
@@ -741,10 +741,9 @@ namespace TaskReport
                     // the gray test, so it is excluded here to keep its white outline.
                     if ((isYellowish || isGrayscale) && !isBlack)
                     {
-                        avgOutlineColor = Color.Black;
+                        outlineColor = Color.Black;
                     }
 
-                    Color outlineColor = avgOutlineColor;
                         using (Pen outlinePen = new Pen(outlineColor, 3))
                         using (Pen colorPen = new Pen(rectangleColor, 1.8f))
                         {
@@ -877,8 +876,7 @@ namespace TaskReport
             if (this.TReport == null || VGlobal.tCFG == null || VGlobal.tCFG.TotalOpinionList == null)
                 return "";
 
-            string curResult = this.TReport.TempResult;
-            switch (curResult)
+            switch (this.TReport.TempResult)
             {
                 case "정상":
                     if (VGlobal.tCFG.TotalOpinionList.Length > 0)
