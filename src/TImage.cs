@@ -297,7 +297,7 @@ namespace TaskReport
             // File에 있는 Description을 가져옴
             description = thermalImage.Description ?? string.Empty;
             //  96 기준 폰트 배율 환산
-            FontResolution = (float)(96 / thermalImage.Image.HorizontalResolution);
+            FontResolution = 96 / thermalImage.Image.HorizontalResolution;
             IsMsxMode = (thermalImage.Fusion != null);
             //중첩모드
             if (IsMsxMode)
