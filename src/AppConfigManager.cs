@@ -60,7 +60,7 @@ namespace TaskReport
                 // migration with no JSON file shows only the migration notice.
                 if (!string.IsNullOrWhiteSpace(loadErrorMessage))
                 {
-                    ReportConfigErrorAndRestoreAutomatically(StringTable.GetString5(), StringTable.GetString6() + Path.GetFileName(JsonConfigPath) + StringTable.GetString7() + loadErrorMessage);
+                    ShowConfigNotice(StringTable.GetString5(), StringTable.GetString6() + Path.GetFileName(JsonConfigPath) + StringTable.GetString7() + loadErrorMessage);
                 }
                 return;
             }
@@ -71,7 +71,7 @@ namespace TaskReport
             ApplyLoadedConfiguration();
             if (!string.IsNullOrWhiteSpace(loadErrorMessage))
             {
-                ReportConfigErrorAndRestoreAutomatically(StringTable.GetString8(), StringTable.GetString9() + Path.GetFileName(JsonConfigPath) + StringTable.GetString7() + loadErrorMessage);
+                ShowConfigNotice(StringTable.GetString8(), StringTable.GetString9() + Path.GetFileName(JsonConfigPath) + StringTable.GetString7() + loadErrorMessage);
             }
         }
 
@@ -100,11 +100,11 @@ namespace TaskReport
                 // Backups are copied from the file as it stands before it is overwritten, so the
                 // previous backup always holds the last saved state.
                 RotateBackupConfigFilesIfNeeded();
-                SerializeAndSaveConfig(JsonSerializer.Serialize(VGlobal.tCFG, CreateJsonOptions()));
+                WriteConfigJson(JsonSerializer.Serialize(VGlobal.tCFG, CreateJsonOptions()));
             }
             catch (Exception exception)
             {
-                ReportConfigErrorAndRestoreAutomatically(StringTable.GetString37(), JsonConfigPath + StringTable.GetString7() + exception.Message);
+                ShowConfigNotice(StringTable.GetString37(), JsonConfigPath + StringTable.GetString7() + exception.Message);
             }
         }
 
@@ -142,8 +142,8 @@ namespace TaskReport
                 {
                     // The restored content is written back to the main file straight away, so the
                     // next start loads it directly instead of failing again.
-                    BackupCurrentInMemoryConfigSilently();
-                    ReportConfigErrorAndRestoreAutomatically(StringTable.GetString5(), StringTable.GetString16() + Label + StringTable.GetString17() + System.IO.Path.GetFileName(JsonConfigPath) + StringTable.GetString7() + currentErrorMessage + StringTable.GetString18() + System.IO.Path.GetFileName(Path) + StringTable.GetString19());
+                    SaveCurrentConfigSilently();
+                    ShowConfigNotice(StringTable.GetString5(), StringTable.GetString16() + Label + StringTable.GetString17() + System.IO.Path.GetFileName(JsonConfigPath) + StringTable.GetString7() + currentErrorMessage + StringTable.GetString18() + System.IO.Path.GetFileName(Path) + StringTable.GetString19());
                     return true;
                 }
                 unavailableBackupMessages.Add(Label + StringTable.GetString20() + restoreErrorMessage);
@@ -164,13 +164,13 @@ namespace TaskReport
                 if (string.IsNullOrWhiteSpace(jsonText)) { errorMessage = StringTable.GetString21(); return false; }
                 // A file holding only an empty object is treated as unreadable, so the caller
                 // moves on to the backups instead of loading a config with every value missing.
-                if (ContainsEmptyJsonObject(jsonText)) { errorMessage = StringTable.GetString22(); return false; }
+                if (IsEmptyJsonObject(jsonText)) { errorMessage = StringTable.GetString22(); return false; }
 
                 TReportConfig? restored = JsonSerializer.Deserialize<TReportConfig>(jsonText, CreateJsonOptions());
                 if (restored == null) { errorMessage = StringTable.GetString23(); return false; }
 
                 // JSONに直接書かれた会社・計測対象の配列を会社設定へ反映する
-                ReportJsonDifferences(jsonText, restored);
+                ApplyTopLevelCompanyArrays(jsonText, restored);
                 // VGlobal.tCFG is replaced only after every check has passed, so a failed load
                 // leaves the current settings as they were.
                 VGlobal.tCFG = restored;
@@ -188,7 +188,7 @@ namespace TaskReport
         /// [UTF-8判定: あ]
         /// バックアップ復元を含めて、設定ファイルに関する通知をメッセージボックスで表示します。
         /// </summary>
-        private static void ReportConfigErrorAndRestoreAutomatically(string title, string message)
+        private static void ShowConfigNotice(string title, string message)
         {
             try { MessageBox.Show(message, title, MessageBoxButton.OK, MessageBoxImage.Warning); }
             catch (Exception) { }
@@ -197,12 +197,12 @@ namespace TaskReport
         /// [UTF-8判定: あ]
         /// 現在のVGlobalの設定を設定ファイルへ保存します。失敗しても通知しません。
         /// </summary>
-        private static void BackupCurrentInMemoryConfigSilently()
+        private static void SaveCurrentConfigSilently()
         {
             try
             {
                 if (VGlobal.tCFG == null) { return; }
-                SerializeAndSaveConfig(JsonSerializer.Serialize(VGlobal.tCFG, CreateJsonOptions()));
+                WriteConfigJson(JsonSerializer.Serialize(VGlobal.tCFG, CreateJsonOptions()));
             }
             catch (Exception) { }
         }
@@ -210,7 +210,7 @@ namespace TaskReport
         /// [UTF-8判定: あ]
         /// JSON文書に直接書かれた会社名・計測対象・電圧使用・区分の配列を、デシリアル化後のTReportConfigの会社設定へ反映します。
         /// </summary>
-        private static void ReportJsonDifferences(string jsonText, TReportConfig normalizedConfig)
+        private static void ApplyTopLevelCompanyArrays(string jsonText, TReportConfig loadedConfig)
         {
             try
             {
@@ -223,19 +223,19 @@ namespace TaskReport
                 string[]? deserializedMeasureTargetList = GetStringArrayProperty(root, StringTable.GetString25());
                 var deserializedUseVolTageList = GetStringListProperty(root, StringTable.GetString26());
                 var deserializedTargetCompanyKindList = GetStringListProperty(root, StringTable.GetString27());
-                normalizedConfig.TargetCompanyDic ??= [];
+                loadedConfig.TargetCompanyDic ??= [];
 
                 if (deserializedNames != null && deserializedNames.Length > 0)
                 {
-                    normalizedConfig.TargetCompanyNameList = deserializedNames;
+                    loadedConfig.TargetCompanyNameList = deserializedNames;
                     foreach (string companyName in deserializedNames)
                     {
                         if (string.IsNullOrWhiteSpace(companyName)) { continue; }
                         // Companies already present in the dictionary keep their own settings;
                         // only missing or null entries are built from the top-level arrays.
-                        if (!normalizedConfig.TargetCompanyDic.ContainsKey(companyName) || normalizedConfig.TargetCompanyDic[companyName] == null)
+                        if (!loadedConfig.TargetCompanyDic.ContainsKey(companyName) || loadedConfig.TargetCompanyDic[companyName] == null)
                         {
-                            normalizedConfig.TargetCompanyDic[companyName] = new TargetCompany
+                            loadedConfig.TargetCompanyDic[companyName] = new TargetCompany
                             {
                                 Name = companyName,
                                 KindList = deserializedTargetCompanyKindList != null && deserializedTargetCompanyKindList.Count > 0 ? [.. deserializedTargetCompanyKindList] : [StringTable.GetString28()
@@ -254,7 +254,7 @@ namespace TaskReport
                 // even when that company already had its own.
                 if ((deserializedMeasureTargetList != null && deserializedMeasureTargetList.Length > 0) || (deserializedUseVolTageList != null && deserializedUseVolTageList.Count > 0))
                 {
-                    TargetCompany? currentCompany = GetOrCreateCurrentCompany(normalizedConfig);
+                    TargetCompany? currentCompany = GetOrCreateCurrentCompany(loadedConfig);
                     if (currentCompany != null)
                     {
                         if (deserializedMeasureTargetList != null && deserializedMeasureTargetList.Length > 0)
@@ -384,10 +384,10 @@ namespace TaskReport
                 // continues.
                 if (LoadConfigFromPath(JsonConfigPath, StringTable.GetString34(), out string loadErrorMessage))
                 {
-                    ReportConfigErrorAndRestoreAutomatically(StringTable.GetString35(), StringTable.GetString36() + JsonConfigPath);
+                    ShowConfigNotice(StringTable.GetString35(), StringTable.GetString36() + JsonConfigPath);
                     return true;
                 }
-                ReportConfigErrorAndRestoreAutomatically(StringTable.GetString37(), StringTable.GetString38() + JsonConfigPath + StringTable.GetString7() + loadErrorMessage);
+                ShowConfigNotice(StringTable.GetString37(), StringTable.GetString38() + JsonConfigPath + StringTable.GetString7() + loadErrorMessage);
                 // Returning false stops the save, so a file that cannot be read is left in place
                 // instead of being overwritten.
                 return false;
@@ -428,7 +428,7 @@ namespace TaskReport
                 }
                 if (!ArchiveLegacyIniFile()) { return false; }
 
-                ReportConfigErrorAndRestoreAutomatically(StringTable.GetString40(), StringTable.GetString41());
+                ShowConfigNotice(StringTable.GetString40(), StringTable.GetString41());
                 return true;
             }
             catch (Exception)
@@ -460,7 +460,7 @@ namespace TaskReport
         /// [UTF-8判定: あ]
         /// JSON文書が空オブジェクトかどうかを判定します。空オブジェクトは読み込みエラーとして扱います。
         /// </summary>
-        private static bool ContainsEmptyJsonObject(string jsonText)
+        private static bool IsEmptyJsonObject(string jsonText)
         {
             using JsonDocument document = JsonDocument.Parse(jsonText);
             return document.RootElement.ValueKind == JsonValueKind.Object && !document.RootElement.EnumerateObject().MoveNext();
@@ -485,7 +485,7 @@ namespace TaskReport
         /// JSON文字列を一時ファイルへ書き込んでから設定ファイルへコピーして保存します。
         /// BOM付きUTF-8で出力します。
         /// </summary>
-        private static void SerializeAndSaveConfig(string json)
+        private static void WriteConfigJson(string json)
         {
             string temporaryPath = JsonConfigPath + StringTable.GetString43();
             UTF8Encoding encodingUTF8 = new UTF8Encoding(encoderShouldEmitUTF8Identifier: true);
