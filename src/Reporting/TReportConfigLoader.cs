@@ -14,8 +14,7 @@ namespace Reporting
     internal class TReportConfigLoader
     {
         /// <summary>
-        /// These separator characters must match those used in the stored settings; GetValue and
-        /// the parsers write '¤', '∫', '∥' and '…' inline.
+        /// These separator characters must match those used in the stored settings.
         /// </summary>
         private const char ListSeparator = '¤';
 
@@ -147,7 +146,7 @@ namespace Reporting
                 string value = settings[key].Value;
                 if (typeof(T).IsGenericType && typeof(T).GetGenericTypeDefinition() == typeof(ValueTuple<, >))
                 {
-                    string[] parts = value.Split('¤');
+                    string[] parts = value.Split(ListSeparator);
                     if (parts.Length != 2)
                     {
                         return defaultValue;
@@ -158,11 +157,11 @@ namespace Reporting
                 }
                 if (typeof(T) == typeof(string[]))
                 {
-                    return (T)(object)value.Split('¤');
+                    return (T)(object)value.Split(ListSeparator);
                 }
                 if (typeof(T) == typeof(List<string>))
                 {
-                    return (T)(object)value.Split('¤').ToList();
+                    return (T)(object)value.Split(ListSeparator).ToList();
                 }
                 // Convert.ChangeType uses the current culture, so decimals written under another
                 // culture may fail and fall back to the default.
@@ -219,7 +218,7 @@ namespace Reporting
         {
             // An entry is name∫kinds∫pairs, with kinds separated by '∥' and pairs by '¤', each
             // pair as target…voltage.
-            string[] fields = entry.Split('∫');
+            string[] fields = entry.Split(FieldSeparator);
             if (fields.Length < 3)
             {
                 return false;
@@ -227,10 +226,10 @@ namespace Reporting
             string name = fields[0].Trim();
             List<string> measureTargets = new List<string>();
             List<string> useVoltages = new List<string>();
-            string[] pairs = fields[2].Split('¤');
+            string[] pairs = fields[2].Split(ItemSeparator);
             foreach (string pair in pairs)
             {
-                string[] pairParts = pair.Split('…');
+                string[] pairParts = pair.Split(PairSeparator);
                 // A pair lacking '…' is dropped, so the target and voltage lists always stay the
                 // same length.
                 if (pairParts.Length >= 2)
@@ -249,7 +248,7 @@ namespace Reporting
             TaskReport.VGlobal.tCFG.TargetCompanyDic[name] = new TargetCompany
             {
                 Name = name,
-                KindList = fields[1].Split('∥').Select((string x) => x.Trim()).Where((string x) => x.Length > 0)
+                KindList = fields[1].Split(KindSeparator).Select((string x) => x.Trim()).Where((string x) => x.Length > 0)
                     .ToList(),
                 MeasureTargetList = measureTargets,
                 UseVolTageList = useVoltages
