@@ -32,8 +32,8 @@ namespace TaskReport
             {
                 // If the value type has a public field named Create, it is set to the new key as a
                 // string; for a value type this writes to a boxed copy, not the stored value.
-                var prop = typeof(TValue).GetField("Create");
-                prop.SetValue(value, Convert.ToString(newKey));
+                var createField = typeof(TValue).GetField("Create");
+                createField.SetValue(value, Convert.ToString(newKey));
             }
             catch (Exception ex)
             {
