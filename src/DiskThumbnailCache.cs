@@ -28,7 +28,7 @@ namespace TaskReport
             CleanupOldFiles(TimeSpan.FromDays(7));
         }
 
-        private string GetCacheFilePath(string filePath)
+        private string GetCacheFileName(string filePath)
         {
             // 使用文件路径和修改时间生成缓存文件名
             using (var md5 = MD5.Create())
@@ -49,7 +49,7 @@ namespace TaskReport
         {
             try
             {
-                var cacheFileName = GetCacheFilePath(filePath);
+                var cacheFileName = GetCacheFileName(filePath);
                 var cacheFilePath = Path.Combine(cachePath, cacheFileName + ".thumb");
 
                 // A missing file is a miss; a source that no longer exists hashes with a default
@@ -85,7 +85,7 @@ namespace TaskReport
 
             try
             {
-                var cacheFileName = GetCacheFilePath(filePath);
+                var cacheFileName = GetCacheFileName(filePath);
                 var cacheFilePath = Path.Combine(cachePath, cacheFileName + ".thumb");
 
                 lock (lockObj)
@@ -111,7 +111,7 @@ namespace TaskReport
         {
             try
             {
-                var cacheFileName = GetCacheFilePath(filePath);
+                var cacheFileName = GetCacheFileName(filePath);
                 var cacheFilePath = Path.Combine(cachePath, cacheFileName + ".thumb");
 
                 if (File.Exists(cacheFilePath))
