@@ -40,7 +40,7 @@ namespace TaskReport
             this.Close();
         }
 
-        private void Window_KeyDown(object sender, KeyEventArgs e)
+        private void InputBox_KeyDown(object sender, KeyEventArgs e)
         {
             // Enter and Escape are caught on the text box so the dialog confirms or cancels from
             // the keyboard.
