@@ -21,7 +21,7 @@ namespace TaskReport
 		private string[] targetNameArray;
 		private string newName;
 		private string selectedCompanyName;
-		private string newKind;
+		private string newMeasureName;
 		private string selectedMeaName;
 		private string focusContext;
 		private string selectedMeaUseKV;
@@ -516,7 +516,7 @@ namespace TaskReport
 
 		private void MeasureNameBox_TextChanged( object sender , TextChangedEventArgs e )
 		{
-			newKind = MeasureNameBox.Text;//신규 이름을 추가하는 텍스트 박스의 값을 이름으로 저장
+			newMeasureName = MeasureNameBox.Text;//신규 이름을 추가하는 텍스트 박스의 값을 이름으로 저장
 			editContext = EditMode.Measure;
 			UpdateActionButtonStates();
 		}
@@ -1027,7 +1027,7 @@ namespace TaskReport
 			MeasureList.Focus();
 		}
 
-		private void btn_reset_Click( object sender , RoutedEventArgs e )
+		private void btn_change_Click( object sender , RoutedEventArgs e )
 		{
 			CommitNameChange();
 		}
