@@ -40,8 +40,7 @@ namespace TaskReport
                 var hash = md5.ComputeHash(Encoding.UTF8.GetBytes(input));
                 // The 16-byte MD5 becomes 32 lowercase hex characters, a valid file name whatever
                 // the source path contains.
-                var hashString = BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
-                return hashString;
+                return BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
             }
         }
 
