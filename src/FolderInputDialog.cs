@@ -69,7 +69,7 @@ namespace TaskReport
                 return;
             }
 
-            // [ 2] Ҽ հ 
+            // Ҽ հ 
             char[] invalidChars = Path.GetInvalidFileNameChars();
 
             // Է¹ ׳ʸ ٿԱ (      ־)
