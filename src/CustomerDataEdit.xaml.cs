@@ -52,7 +52,7 @@ namespace TaskReport
 			BindCombo();
 			FocusContextControl();
 			// Height grows with the company count, at 25 per row plus 75 for the rest of the
-			// window; 10 companies give 525.
+			// window; 10 companies give 325.
 			this.Height = CompanyList.Items.Count * 25 + 75;
 		}
 

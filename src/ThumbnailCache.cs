@@ -19,8 +19,8 @@ namespace TaskReport.Services
         public ThumbnailCache(int capacity)
         {
             this.capacity = capacity;
-            // The capacity is also the dictionary's initial size; a capacity of 0 or less evicts
-            // on every add, keeping one entry at most.
+            // The capacity is also the dictionary's initial size, so a negative one throws here; a
+            // capacity of 0 evicts on every add, keeping one entry at most.
             this.cache = new Dictionary<string, LinkedListNode<CacheEntry>>(capacity);
             this.lruList = new LinkedList<CacheEntry>();
         }
