@@ -61,15 +61,15 @@ namespace TaskReport
                 bool isRight = key == Key.Right;
                 // Oem4 and Oem6 are the bracket keys on a US layout. They reset the X and Y pan
                 // respectively, as seen in ApplyImagePan.
-                bool isZ = key == Key.Oem4;
-                bool isX = key == Key.Oem6;
+                bool isZeroX = key == Key.Oem4;
+                bool isZeroY = key == Key.Oem6;
 
-                if (isUp || isLeft || isDown || isRight || isZ ||  isX)
+                if (isUp || isLeft || isDown || isRight || isZeroX ||  isZeroY)
                 {
                     // Marking the key handled stops the arrow key from also moving focus or
                     // changing text in the focused control.
                     e.Handled = true;
-                    ApplyImagePan(isUp, isDown, isLeft, isRight, false, isZ, isX);
+                    ApplyImagePan(isUp, isDown, isLeft, isRight, false, isZeroX, isZeroY);
                     return; // 이동 처리 후 여기서 종료 (텍스트 변경 코드로 넘어가지 않음)
                 }
             }
@@ -241,7 +241,7 @@ namespace TaskReport
         /// <summary>
         /// jepg 자동 pan 처리
         /// </summary>
-        private void ApplyImagePan(bool up, bool down, bool left, bool right, bool isManual, bool isChange, bool isReset)
+        private void ApplyImagePan(bool up, bool down, bool left, bool right, bool isManual, bool zeroX, bool zeroY)
         {
             // The pan direction is the opposite of the key: Up raises Y and Right lowers X. A
             // change in sign here would reverse the arrow keys.
@@ -249,11 +249,11 @@ namespace TaskReport
             else if (down) VGlobal.tCFG.ImagePan.Item2 -= 1;
             else if (left) VGlobal.tCFG.ImagePan.Item1 += 1;
             else if (right) VGlobal.tCFG.ImagePan.Item1 -= 1;
-            else if (isChange)
+            else if (zeroX)
             {
                 VGlobal.tCFG.ImagePan.Item1 = 0;
             }
-            else if (isReset)
+            else if (zeroY)
             {
                 VGlobal.tCFG.ImagePan.Item2 = 0;
             }
@@ -586,14 +586,14 @@ namespace TaskReport
             // any window can take keys.
             RegisterPreviewKeyHandler();
 
-            List<string> RefleThemperatures = new List<string>
+            List<string> measureSettings = new List<string>
             {
                 StringTable.GetString348(), StringTable.GetString349(), StringTable.GetString350(), StringTable.GetString351()
             };
 
-            foreach (string RefleThemperature in RefleThemperatures)
+            foreach (string measureSetting in measureSettings)
             {
-                measureSettingComboBox.Items.Add(RefleThemperature);
+                measureSettingComboBox.Items.Add(measureSetting);
             }
 
             this.DataContext = this.ViewModel;
@@ -902,19 +902,19 @@ namespace TaskReport
 
         private void ApplyPlaceholderStyle(System.Windows.Controls.TextBox tb, System.Windows.Controls.TextBlock readTb, string defaultString)
         {
-            var dim = TryFindResource(StringTable.GetString321()) as System.Windows.Media.Brush;
-            var em = TryFindResource(StringTable.GetString398()) as System.Windows.Media.Brush;
+            var foreground = TryFindResource(StringTable.GetString321()) as System.Windows.Media.Brush;
+            var emphasis = TryFindResource(StringTable.GetString398()) as System.Windows.Media.Brush;
             // Text that equals the default placeholder shows in italics with the emphasis brush,
             // if one is found. Any other text shows in the normal brush.
             bool isDefault = string.Equals(tb?.Text, defaultString, System.StringComparison.Ordinal);
             if (tb != null)
             {
-                tb.Foreground = isDefault && em != null ? em : dim;
+                tb.Foreground = isDefault && emphasis != null ? emphasis : foreground;
                 tb.FontStyle = isDefault ? FontStyles.Italic : FontStyles.Normal;
             }
             if (readTb != null)
             {
-                readTb.Foreground = isDefault && em != null ? em : dim;
+                readTb.Foreground = isDefault && emphasis != null ? emphasis : foreground;
                 readTb.FontStyle = isDefault ? FontStyles.Italic : FontStyles.Normal;
             }
         }

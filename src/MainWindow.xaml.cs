@@ -58,7 +58,7 @@ public partial class MainWindow : Window
         {
             // Turning the switch on with no radio checked would leave ReadSelectedViewMode falling
             // back to 1 anyway; checking button 1 keeps the UI in step with that value.
-            if (!HasViewModeButtons()) SelectViewModeButton(1);
+            if (!HasCheckedViewModeButton()) SelectViewModeButton(1);
             VGlobal.tCFG.ImageViewMode = ReadSelectedViewMode();
         }
         else
@@ -99,19 +99,19 @@ public partial class MainWindow : Window
         // mode 1, so older configs that only set the flag still open in zoom view.
         if (storedMode == 0 && VGlobal.tCFG.ImageZoomChecK) storedMode = 1;
 
-        bool next = storedMode != 0;
-        ImageViewCheckBox.IsChecked = next;
-        ViewModePanel.IsEnabled = next;
+        bool isManualView = storedMode != 0;
+        ImageViewCheckBox.IsChecked = isManualView;
+        ViewModePanel.IsEnabled = isManualView;
 
         // When the master switch is off the radio group still shows mode 1 selected, so turning
         // the switch on later lands on a defined choice.
-        SelectViewModeButton(next ? storedMode : (byte)1);
-        VGlobal.tCFG.ImageViewMode = next ? storedMode : (byte)0;
+        SelectViewModeButton(isManualView ? storedMode : (byte)1);
+        VGlobal.tCFG.ImageViewMode = isManualView ? storedMode : (byte)0;
         VGlobal.tCFG.ImageZoomChecK = VGlobal.tCFG.ImageViewMode == 1;
         UpdateViewLayout();
     }
 
-    private bool HasViewModeButtons()
+    private bool HasCheckedViewModeButton()
     {
         if (ViewModePanel == null) return false;
         return ViewModePanel.Children.OfType<RadioButton>().Any(x => x.IsChecked == true);
@@ -136,7 +136,7 @@ public partial class MainWindow : Window
             rb.IsChecked = rb.Tag?.ToString() == mode.ToString();
     }
 
-    private void ApplyViewMode(byte mode, Point? roiCenterIfMode2 = null)
+    private void ApplyViewMode(byte mode, Point? centerIfMode1 = null)
     {
         if (VGlobal.tCFG == null) return;
         VGlobal.tCFG.ImageViewMode = mode;
@@ -150,8 +150,8 @@ public partial class MainWindow : Window
 
         // Centering only applies in mode 1, because only that mode has scrollable, enlarged
         // images.
-        if (mode == 1 && roiCenterIfMode2.HasValue)
-            SetScrollCenter(roiCenterIfMode2.Value);
+        if (mode == 1 && centerIfMode1.HasValue)
+            SetScrollCenter(centerIfMode1.Value);
     }
 
     private void SetScrollCenter(Point point)
@@ -305,24 +305,24 @@ public partial class MainWindow : Window
     private void UpdateViewLayout()
     {
         byte mode = VGlobal.tCFG?.ImageViewMode ?? 0;
-        bool isManualMode = mode == 1;
+        bool isZoomMode = mode == 1;
         // Leaving mode 1 mid-drag would otherwise leave the mouse captured and isPanning stuck on
         // with no scrollbars.
-        if (!isManualMode && isPanning)
+        if (!isZoomMode && isPanning)
         {
             isPanning = false;
             if (Mouse.Captured is Image captured) captured.ReleaseMouseCapture();
         }
 
-        VisualScroller.HorizontalScrollBarVisibility    = isManualMode ? ScrollBarVisibility.Auto : ScrollBarVisibility.Disabled;
-        VisualScroller.VerticalScrollBarVisibility      = isManualMode ? ScrollBarVisibility.Auto : ScrollBarVisibility.Disabled;
-        ThermalScroller.HorizontalScrollBarVisibility   = isManualMode ? ScrollBarVisibility.Auto : ScrollBarVisibility.Disabled;
-        ThermalScroller.VerticalScrollBarVisibility     = isManualMode ? ScrollBarVisibility.Auto : ScrollBarVisibility.Disabled;
+        VisualScroller.HorizontalScrollBarVisibility    = isZoomMode ? ScrollBarVisibility.Auto : ScrollBarVisibility.Disabled;
+        VisualScroller.VerticalScrollBarVisibility      = isZoomMode ? ScrollBarVisibility.Auto : ScrollBarVisibility.Disabled;
+        ThermalScroller.HorizontalScrollBarVisibility   = isZoomMode ? ScrollBarVisibility.Auto : ScrollBarVisibility.Disabled;
+        ThermalScroller.VerticalScrollBarVisibility     = isZoomMode ? ScrollBarVisibility.Auto : ScrollBarVisibility.Disabled;
 
         ImageView.PointWidth  = VGlobal.SelectdTImage?.Width ?? 0;
         ImageView.PointHeight = VGlobal.SelectdTImage?.Height ?? 0;
-        SizeImageToViewer(VisualImage, VGlobal.SelectdTImage?.Width ?? 0, VGlobal.SelectdTImage?.Height ?? 0, VisualScroller, isManualMode);
-        SizeImageToViewer(ThermalImage, VGlobal.SelectdTImage?.Width ?? 0, VGlobal.SelectdTImage?.Height ?? 0, ThermalScroller, isManualMode);
+        SizeImageToViewer(VisualImage, VGlobal.SelectdTImage?.Width ?? 0, VGlobal.SelectdTImage?.Height ?? 0, VisualScroller, isZoomMode);
+        SizeImageToViewer(ThermalImage, VGlobal.SelectdTImage?.Width ?? 0, VGlobal.SelectdTImage?.Height ?? 0, ThermalScroller, isZoomMode);
 
         // 预放大（模式 2）
         if (mode == 2)
@@ -348,14 +348,14 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
-    /// isManualMode = true 且图像尺寸有效时按视口等比缩放后放大两倍，否则图像尺寸等于视口。
+    /// isZoomMode = true 且图像尺寸有效时按视口等比缩放后放大两倍，否则图像尺寸等于视口。
     /// </summary>
-    private void SizeImageToViewer(Image? img, int imageWidth, int imageHeight, ScrollViewer? viewer, bool isManualMode)
+    private void SizeImageToViewer(Image? img, int imageWidth, int imageHeight, ScrollViewer? viewer, bool isZoomMode)
     {
         if (img == null || viewer == null) return;
 
         img.Stretch = Stretch.Fill;
-        if (isManualMode && imageWidth > 0 && imageHeight > 0)
+        if (isZoomMode && imageWidth > 0 && imageHeight > 0)
         {
             double viewerWidth  = GetViewerWidth(viewer);
             double viewerHeight = GetViewerHeight(viewer);
@@ -577,10 +577,10 @@ public partial class MainWindow : Window
     
     private void OnFolderPathClick(object sender, MouseButtonEventArgs e)
     {
-        string sfp = FolderPathBox.Text;
-        if (!string.IsNullOrEmpty(sfp) && Directory.Exists(sfp))
+        string folderPath = FolderPathBox.Text;
+        if (!string.IsNullOrEmpty(folderPath) && Directory.Exists(folderPath))
         {
-            using var process = Process.Start(sfp);
+            using var process = Process.Start(folderPath);
         }
         else
         {
@@ -617,16 +617,16 @@ public partial class MainWindow : Window
             bool leftKey  = key == System.Windows.Input.Key.Left;
             bool downKey  = key == System.Windows.Input.Key.Down;
             bool rightKey = key == System.Windows.Input.Key.Right;
-            bool prevKey  = key == System.Windows.Input.Key.Oem4;
-            bool nextKey  = key == System.Windows.Input.Key.Oem6;
+            bool zeroXKey = key == System.Windows.Input.Key.Oem4;
+            bool zeroYKey = key == System.Windows.Input.Key.Oem6;
             bool setKey   = e.Key == System.Windows.Input.Key.Return;
 
             // Keys only act while keyBuffer holds something; otherwise they pass through to the
             // text box.
-            if (!string.IsNullOrEmpty(keyBuffer) && (upKey || leftKey || downKey || rightKey || setKey || prevKey || nextKey))
+            if (!string.IsNullOrEmpty(keyBuffer) && (upKey || leftKey || downKey || rightKey || setKey || zeroXKey || zeroYKey))
             {
                 e.Handled = true;
-                ApplyImagePan(upKey, downKey, leftKey, rightKey, setKey, prevKey, nextKey);
+                ApplyImagePan(upKey, downKey, leftKey, rightKey, setKey, zeroXKey, zeroYKey);
             }
         }
         catch (Exception) { }
