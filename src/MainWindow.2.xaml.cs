@@ -934,7 +934,7 @@ namespace TaskReport
             {
                 ApplyTheme(VGlobal.tCFG.IsDarkMode);
 
-                ((RadioButton)reportKindPanel.Children[(int)VGlobal.tCFG.KindIndex]).IsChecked = true;
+                ((RadioButton)reportKindPanel.Children[VGlobal.tCFG.KindIndex]).IsChecked = true;
                 AutoKindCheckBox.IsChecked = VGlobal.tCFG.KindAutoCheck;
 
                 reportTblUserNM.Text = reportGr_UserNM.Text = UserNameOrDefault(VGlobal.tCFG.UserName);
@@ -951,9 +951,9 @@ namespace TaskReport
                 calendarTReport.SelectedDate = DateTime.Now;
                 calendarTReport.SelectedDateChanged += new System.EventHandler<System.Windows.Controls.SelectionChangedEventArgs>(this.Calendar_SelectedDateChanged);
 
-                measureSettingComboBox.SelectedIndex = ClampIndex((int)VGlobal.tCFG.MeasureSettIndex, measureSettingComboBox.Items.Count);
+                measureSettingComboBox.SelectedIndex = ClampIndex(VGlobal.tCFG.MeasureSettIndex, measureSettingComboBox.Items.Count);
 
-                ((RadioButton)rangeModePanel.Children[ClampIndex((int)VGlobal.tCFG.UserThermalRangeIndex, rangeModePanel.Children.Count)]).IsChecked = true;
+                ((RadioButton)rangeModePanel.Children[ClampIndex(VGlobal.tCFG.UserThermalRangeIndex, rangeModePanel.Children.Count)]).IsChecked = true;
                 RangeMinBox.Text = VGlobal.tCFG.UserthermalRange.Item1.ToString();
                 RangeMaxBox.Text = VGlobal.tCFG.UserthermalRange.Item2.ToString();
 
@@ -969,7 +969,7 @@ namespace TaskReport
 
                 ColorPaletteComboBox.SelectedIndex = ClampIndex(VGlobal.tCFG.SelPaletteIndex, ColorPaletteComboBox.Items.Count);
                 // 박스 색상
-                int initColorIdx = ClampIndex((int)VGlobal.tCFG.RectangColorIndex, cmb_retColor.Items.Count);
+                int initColorIdx = ClampIndex(VGlobal.tCFG.RectangColorIndex, cmb_retColor.Items.Count);
                 // initColorIdx is -1 when the colour combo is empty, so the colour is set only
                 // when the combo has items.
                 if (initColorIdx >= 0)
