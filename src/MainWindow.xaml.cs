@@ -251,8 +251,7 @@ public partial class MainWindow : Window
         }
 
         ApplyViewMode(2);
-        string text = VGlobal.SelectdTImage.GetPointThermal(point);
-        UpdateSpotInfo(img, point, text);
+        UpdateSpotInfo(img, point, VGlobal.SelectdTImage.GetPointThermal(point));
         StatusText.Text = string.Format(StringTable.GetString319(), point.X, point.Y);
     }
 
@@ -634,8 +633,7 @@ public partial class MainWindow : Window
     
     private void OnPanTextPreview(object sender, TextCompositionEventArgs e)
     {
-        var re = new Regex(StringTable.GetString324());
-        e.Handled = re.IsMatch(e.Text);
+        e.Handled = new Regex(StringTable.GetString324()).IsMatch(e.Text);
     }
     private void OnRangeKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
     {
