@@ -311,8 +311,8 @@ namespace TaskReport
             VGlobal.SelectdTImage.SetPanImage();
             // The visual image and its preview get the same bitmap, so both views always show the
             // same pan.
-            this.VisualImage.Source = this.VisualPreviewImage.Source = ToBitmapSource(VGlobal.SelectdTImage.UseVisualTImage);
-            this.ThermalImage.Source = ToBitmapSource(VGlobal.SelectdTImage.UseThermalTImage);
+            VisualImage.Source = VisualPreviewImage.Source = ToBitmapSource(VGlobal.SelectdTImage.UseVisualTImage);
+            ThermalImage.Source = ToBitmapSource(VGlobal.SelectdTImage.UseThermalTImage);
         }
         /// <summary>
         /// jpeg image 더블 클릭시 열기
@@ -418,7 +418,7 @@ namespace TaskReport
         /// </summary>
         private void HandleCloseClick(object sender, RoutedEventArgs e)
         {
-            this.Close();
+            Close();
         }
 
         /// <summary>
@@ -596,7 +596,7 @@ namespace TaskReport
                 measureSettingComboBox.Items.Add(measureSetting);
             }
 
-            this.DataContext = this.ViewModel;
+            DataContext = ViewModel;
 
             thumbnails = new ObservableCollection<ThumbnailItem>();
             thumbnailList.ItemsSource = thumbnails;
@@ -643,7 +643,7 @@ namespace TaskReport
 
             RestoreWindowBounds();
 
-            this.Title += StringTable.GetString355() + VGlobal.TReportVer;
+            Title += StringTable.GetString355() + VGlobal.TReportVer;
 
             BtnShowSize.IsEnabled = true;
             ucTab.IsEnabled = true;
@@ -1005,7 +1005,7 @@ namespace TaskReport
                 ParameterCheckBox.IsChecked = VGlobal.tCFG.ParameterCheck;
                 MsxCheckBox.IsChecked = VGlobal.tCFG.MsxAlphaCheck;
 
-                this.RestoreViewModeUi();
+                RestoreViewModeUi();
                 UpdateParameterTexts();
 
                 // 레포트 첨부 체크박스 초기값 설정
