@@ -499,8 +499,6 @@ public partial class MainWindow : Window
     private void OnAutoTextToggled(object sender, RoutedEventArgs e)
     {
         VGlobal.tCFG.TReportAutoTextCheck = AutoTextCheckBox.IsChecked.GetValueOrDefault();
-        // The slider value is rounded to one decimal before storing; GetDrawPointThermalImage is
-        // called for its side effect of redrawing UseThermalTImage, which is then shown.
         UpdateBackground();
         if (VGlobal.SelectdTImage != null && VGlobal.SelectdTImage.TReport != null)
         {
@@ -512,6 +510,8 @@ public partial class MainWindow : Window
     private void OnSpotFontSizeChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
     {
         if (VGlobal.tCFG == null || SpotFontSlider == null) return;
+        // The slider value is rounded to one decimal before storing; GetDrawPointThermalImage is
+        // called for its side effect of redrawing UseThermalTImage, which is then shown.
         VGlobal.tCFG.GlobalSpotFontSize = (float)Math.Round(SpotFontSlider.Value, 1);
         if (VGlobal.SelectdTImage == null || VGlobal.SelectdTImage.thermalImage == null) return;
         VGlobal.SelectdTImage.GetDrawPointThermalImage();
