@@ -866,7 +866,7 @@ namespace TaskReport
                     // 현재 열린 이미지가 변경될 폴더에 있으면 닫기
                     if (VGlobal.SelectdTImage != null && !string.IsNullOrEmpty(VGlobal.SelectdTImage.FullFilePath) && VGlobal.SelectdTImage.FullFilePath.StartsWith(vOldPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                     {
-                        DrawChartAndThumbnails();
+                        CloseDisplayedImage();
                     }
 
                     // 폴더 이름 변경
@@ -890,7 +890,7 @@ namespace TaskReport
                         ResetMeasurementFields(false);
                         ClearBackgrounds();
                         AppSession.OpenErrorFileList.Clear();
-                        DrawChartAndThumbnails();
+                        CloseDisplayedImage();
 
                         // The folder-changed handler is called directly with the renamed item as
                         // the new value, so the view reloads from the new path.
@@ -942,7 +942,7 @@ namespace TaskReport
                     // 현재 열린 이미지가 삭제될 폴더에 있으면 닫기
                     if (VGlobal.SelectdTImage != null && !string.IsNullOrEmpty(VGlobal.SelectdTImage.FullFilePath) && VGlobal.SelectdTImage.FullFilePath.StartsWith(vFolderPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                     {
-                        DrawChartAndThumbnails();
+                        CloseDisplayedImage();
                     }
 
                     Directory.Delete(vFolderPath, true);
