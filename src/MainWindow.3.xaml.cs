@@ -61,37 +61,37 @@ namespace TaskReport
             // A name can be in the list while its dictionary entry is missing or null. In that
             // case the default company is used, and the indexer below cannot throw because
             // EnsureDefaultCompany has just filled that key.
-            if (!VGlobal.tCFG.TargetCompanyDic.TryGetValue(vResolvedCompanyName, out TargetCompany vMeasureTargetSummaryList) || vMeasureTargetSummaryList == null)
+            if (!VGlobal.tCFG.TargetCompanyDic.TryGetValue(vResolvedCompanyName, out TargetCompany vTargetCompany) || vTargetCompany == null)
             {
                 vResolvedCompanyName = EnsureDefaultCompany();
-                vMeasureTargetSummaryList = VGlobal.tCFG.TargetCompanyDic[vResolvedCompanyName];
+                vTargetCompany = VGlobal.tCFG.TargetCompanyDic[vResolvedCompanyName];
             }
 
             // This must run before the lists are copied or bound. It may add the default target
             // and pad the voltage list, and the copies below have to include those changes.
-            EnsureMeasureTargets(vMeasureTargetSummaryList);
+            EnsureMeasureTargets(vTargetCompany);
 
-            VGlobal.tCFG.SelectTargetCompanyValue = vMeasureTargetSummaryList;
+            VGlobal.tCFG.SelectTargetCompanyValue = vTargetCompany;
             // The configuration gets an array copy of the targets, but the voltage list is shared
             // by reference. Later edits to the company's voltages therefore show through the
             // configuration, while edits to its targets do not.
-            VGlobal.tCFG.MeasureTargetList = vMeasureTargetSummaryList.MeasureTargetList.ToArray();
-            VGlobal.tCFG.UseVolTageList = vMeasureTargetSummaryList.UseVolTageList;
+            VGlobal.tCFG.MeasureTargetList = vTargetCompany.MeasureTargetList.ToArray();
+            VGlobal.tCFG.UseVolTageList = vTargetCompany.UseVolTageList;
 
-            measureTargetBox.ItemsSource = vMeasureTargetSummaryList.MeasureTargetList;
+            measureTargetBox.ItemsSource = vTargetCompany.MeasureTargetList;
 
-            int vPreferredMeasureTargetIndex = FindMeasureTargetIndex(vMeasureTargetSummaryList, tMeasureTargetValue, pDefaultSelectFirst);
+            int vPreferredMeasureTargetIndex = FindMeasureTargetIndex(vTargetCompany, tMeasureTargetValue, pDefaultSelectFirst);
             VGlobal.tCFG.MeasureTargetIndex = vPreferredMeasureTargetIndex;
 
             measureTargetBox.SelectedIndex = vPreferredMeasureTargetIndex;
 
             // Both lookups check bounds because the index can be -1. Voltage also gets its own
             // length check, since that list may still be shorter than the target list.
-            string vSelectedMeasureTarget = vPreferredMeasureTargetIndex >= 0 && vPreferredMeasureTargetIndex < vMeasureTargetSummaryList.MeasureTargetList.Count
-                ? vMeasureTargetSummaryList.MeasureTargetList[vPreferredMeasureTargetIndex]
+            string vSelectedMeasureTarget = vPreferredMeasureTargetIndex >= 0 && vPreferredMeasureTargetIndex < vTargetCompany.MeasureTargetList.Count
+                ? vTargetCompany.MeasureTargetList[vPreferredMeasureTargetIndex]
                 : string.Empty;
-            string vSelectedUseVoltage = vPreferredMeasureTargetIndex >= 0 && vMeasureTargetSummaryList.UseVolTageList != null && vPreferredMeasureTargetIndex < vMeasureTargetSummaryList.UseVolTageList.Count
-                ? vMeasureTargetSummaryList.UseVolTageList[vPreferredMeasureTargetIndex]
+            string vSelectedUseVoltage = vPreferredMeasureTargetIndex >= 0 && vTargetCompany.UseVolTageList != null && vPreferredMeasureTargetIndex < vTargetCompany.UseVolTageList.Count
+                ? vTargetCompany.UseVolTageList[vPreferredMeasureTargetIndex]
                 : string.Empty;
 
             voltageText.Text = vSelectedUseVoltage;
@@ -109,7 +109,7 @@ namespace TaskReport
                 VGlobal.SelectdTImage.TReport.UseVoltage = vSelectedUseVoltage;
             }
 
-            return vMeasureTargetSummaryList;
+            return vTargetCompany;
         }
 
         /// <summary>
@@ -736,21 +736,21 @@ namespace TaskReport
                     MenuItem tDeleteFolder = new MenuItem { Header = StringTable.GetString413() };
                     tDeleteFolder.Click += OnDeleteFolderClick;
 
-                    MenuItem t7mOpenJPG = new MenuItem { Header = StringTable.GetString414() };
-                    t7mOpenJPG.Click += Folder_Open7zipFiles_Click;
+                    MenuItem tZipJpgFiles = new MenuItem { Header = StringTable.GetString414() };
+                    tZipJpgFiles.Click += Folder_Open7zipFiles_Click;
 
-                    MenuItem t7mOpenPPPJ = new MenuItem { Header = StringTable.GetString415() };
-                    t7mOpenPPPJ.Click += Folder_Open7zipProjectFiles_Click;
+                    MenuItem tZipFolder = new MenuItem { Header = StringTable.GetString415() };
+                    tZipFolder.Click += Folder_Open7zipProjectFiles_Click;
 
-                    MenuItem tOpenPDF = new MenuItem { Header = StringTable.GetString416() };
-                    tOpenPDF.Click += Folder_OpenFileInExplorer_Click;
+                    MenuItem tOpenInExplorer = new MenuItem { Header = StringTable.GetString416() };
+                    tOpenInExplorer.Click += Folder_OpenFileInExplorer_Click;
 
                     tContextMenu.Items.Add(tAddFolder);
                     tContextMenu.Items.Add(tRenameFolder);
                     tContextMenu.Items.Add(new Separator());
-                    tContextMenu.Items.Add(t7mOpenJPG);
-                    tContextMenu.Items.Add(t7mOpenPPPJ);
-                    tContextMenu.Items.Add(tOpenPDF);
+                    tContextMenu.Items.Add(tZipJpgFiles);
+                    tContextMenu.Items.Add(tZipFolder);
+                    tContextMenu.Items.Add(tOpenInExplorer);
                     tContextMenu.Items.Add(new Separator());
                     tContextMenu.Items.Add(tDeleteFolder);
 
@@ -768,15 +768,15 @@ namespace TaskReport
                 return;
             }
 
-            FolderInputDialog route = new FolderInputDialog(
+            FolderInputDialog tDialog = new FolderInputDialog(
                 StringTable.GetString411(),
                 StringTable.GetString418(),
                 StringTable.GetString419())
             { Owner = this };
 
-            if (route.ShowDialog() == true)
+            if (tDialog.ShowDialog() == true)
             {
-                string tFolderName = route.ResultText;
+                string tFolderName = tDialog.ResultText;
                 string tNewFolderPath = Path.Combine(tParentDir.FullName, tFolderName);
 
                 try
@@ -836,15 +836,15 @@ namespace TaskReport
                 return;
             }
 
-            FolderInputDialog route = new FolderInputDialog(
+            FolderInputDialog tDialog = new FolderInputDialog(
                 StringTable.GetString424(),
                 StringTable.GetString425(),
                 tDirInfo.Name)
             { Owner = this };
 
-            if (route.ShowDialog() == true)
+            if (tDialog.ShowDialog() == true)
             {
-                string vNewFolderName = route.ResultText;
+                string vNewFolderName = tDialog.ResultText;
                 // The comparison is case-sensitive, so a change that only alters letter case still
                 // goes ahead to Move.
                 if (vNewFolderName.Equals(tDirInfo.Name))

@@ -42,7 +42,7 @@ namespace TaskReport
             // Split the selected path into parts
             var pathParts = selectedPath.Split(Path.DirectorySeparatorChar);
             ItemsControl currentItem = treeView;
-            var stringctr = 0;
+            var firstPartIndex = 0;
             // Paths under the desktop start from the desktop node, because that tree root has no
             // chain of drive and folder nodes to walk.
             if ((selectedPath + Path.DirectorySeparatorChar).StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
@@ -64,12 +64,12 @@ namespace TaskReport
                     currentItem = desktopTreeviewItem;
                     // Skip the path parts the desktop node already covers, e.g. a three-part
                     // desktop path starts the walk at index 3.
-                    stringctr = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory).Split(Path.DirectorySeparatorChar).Length;
+                    firstPartIndex = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory).Split(Path.DirectorySeparatorChar).Length;
                 }
             }
 
             // Expand up to the selected path            
-            for (int i = stringctr; i < pathParts.Length; i++)
+            for (int i = firstPartIndex; i < pathParts.Length; i++)
             {
                 var part = pathParts[i];
                 // Empty parts come from a leading or doubled separator or a trailing one, and
@@ -201,7 +201,7 @@ namespace TaskReport
             summaryText.Text = string.Format(StringTable.GetString525(), validItems.Count);
             var filePaths = validItems.Select(i => i.FilePath);
             var existsMap = await TImage.CheckMultipleTReportAsync(filePaths);
-            int tc = 0;
+            int reportCount = 0;
 
             foreach (var item in validItems)   // validItems here
             {
@@ -210,12 +210,12 @@ namespace TaskReport
                 if (existsMap.TryGetValue(item.FilePath, out var present))
                 {
                     item.IsSelected = present;
-                    if (present) tc++;
+                    if (present) reportCount++;
                 }
             }
-            // tc counts only images whose report was found, replacing the total shown before the
-            // check.
-            summaryText.Text = string.Format(StringTable.GetString526(), tc);
+            // reportCount counts only images whose report was found, replacing the total shown
+            // before the check.
+            summaryText.Text = string.Format(StringTable.GetString526(), reportCount);
         }
 
         private async void OnSelectedFolderChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
