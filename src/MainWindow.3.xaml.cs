@@ -123,11 +123,9 @@ namespace TaskReport
                 return null;
             }
 
-            string vResolvedName = VGlobal.tCFG.TargetCompanyNameList
+            return VGlobal.tCFG.TargetCompanyNameList
                 .Where(x => string.Equals(x, tTargetCompanyName, StringComparison.OrdinalIgnoreCase))
                 .FirstOrDefault();
-
-            return vResolvedName;
         }
 
         /// <summary>
@@ -704,8 +702,7 @@ namespace TaskReport
             {
                 if (vDrive.IsReady)
                 {
-                    TreeViewItem vDriveItem = CreateFolderItem(new DirectoryInfo(vDrive.Name));
-                    folderTree.Items.Add(vDriveItem);
+                    folderTree.Items.Add(CreateFolderItem(new DirectoryInfo(vDrive.Name)));
                 }                    
             }
         }
@@ -911,8 +908,7 @@ namespace TaskReport
             {
                 if (child is TreeViewItem childItem && childItem.Tag is DirectoryInfo childDir)
                 {
-                    string newChildPath = childDir.FullName.Replace(oldParentPath, newParentPath);
-                    childItem.Tag = new DirectoryInfo(newChildPath);
+                    childItem.Tag = new DirectoryInfo(childDir.FullName.Replace(oldParentPath, newParentPath));
                     UpdateChildFolderTags(childItem, oldParentPath, newParentPath);
                 }
             }

@@ -145,8 +145,7 @@ namespace TaskReport
                     {
                         // A deleted path can no longer be checked on disk, so a matching tree node
                         // marks it as a folder; anything else is treated as a thumbnail.
-                        var item = FindTreeItem(folderTree.Items, path);
-                        if (item != null)
+                        if (FindTreeItem(folderTree.Items, path) != null)
                         {
                             RemoveFileFromTree(path);
                         }
@@ -199,8 +198,7 @@ namespace TaskReport
             // unchanged across the await.
             var validItems = thumbnails.ToList();
             summaryText.Text = string.Format(StringTable.GetString525(), validItems.Count);
-            var filePaths = validItems.Select(i => i.FilePath);
-            var existsMap = await TImage.CheckMultipleTReportAsync(filePaths);
+            var existsMap = await TImage.CheckMultipleTReportAsync(validItems.Select(i => i.FilePath));
             int reportCount = 0;
 
             foreach (var item in validItems)   // validItems here
