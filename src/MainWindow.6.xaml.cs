@@ -201,7 +201,7 @@ namespace TaskReport
             var existsMap = await TImage.CheckMultipleTReportAsync(validItems.Select(i => i.FilePath));
             int reportCount = 0;
 
-            foreach (var item in validItems)   // validItems here
+            foreach (var item in validItems)
             {
                 // Items missing from the result map keep their current selection and are not
                 // counted.
