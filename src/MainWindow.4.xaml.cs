@@ -307,18 +307,18 @@ namespace TaskReport
             // JPEG files come first, then TIFF files; AddThumbnailAsync sorts each one by name and
             // skips paths already added.
             var jpgfiles = directory.GetFiles("*.jpg");
-            foreach (FileInfo jpg1 in jpgfiles)
+            foreach (FileInfo jpgFile in jpgfiles)
             {
                 if (token.IsCancellationRequested) return;
-                await AddThumbnailAsync(jpg1.FullName);
+                await AddThumbnailAsync(jpgFile.FullName);
             }
 
             var tiffFiles = directory.GetFiles("*.tif")
                              .Concat(directory.GetFiles("*.tiff"));
-            foreach (FileInfo tiff1 in tiffFiles)
+            foreach (FileInfo tiffFile in tiffFiles)
             {
                 if (token.IsCancellationRequested) return;
-                await AddThumbnailAsync(tiff1.FullName);
+                await AddThumbnailAsync(tiffFile.FullName);
             }
 
         }
@@ -367,21 +367,21 @@ namespace TaskReport
                 System.Diagnostics.Trace.WriteLine($"[ListBox1_SelectionChanged]item.FilePath: {item.FilePath}");
                 if (!string.IsNullOrEmpty(item.FilePath))
                 {
-                    string fileName = item.FilePath;
-                    if (!string.IsNullOrEmpty(fileName))
+                    string filePath = item.FilePath;
+                    if (!string.IsNullOrEmpty(filePath))
                     {
                         // 처음 고른 이미지(또는 선택이 바뀌며 닫힌 이미지)는 열어서 모음에 넣는다
-                        if (!VGlobal.TImageCollection.TryGetValue(fileName, out TImage opened) || opened.thermalImage == null)
+                        if (!VGlobal.TImageCollection.TryGetValue(filePath, out TImage opened) || opened.thermalImage == null)
                         {
                             try
                             {
                                 opened = new TImage();
-                                await opened.InitializeThermalImageAsync(fileName);
-                                VGlobal.TImageCollection[fileName] = opened;
+                                await opened.InitializeThermalImageAsync(filePath);
+                                VGlobal.TImageCollection[filePath] = opened;
                             }
                             catch (Exception ex)
                             {
-                                VGlobal.TImageCollection.Remove(fileName);
+                                VGlobal.TImageCollection.Remove(filePath);
                                 MessageBox.Show($"画像を開けません: {ex.Message}", "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
                             }
                             // 여는 사이 선택이 바뀌었으면 이 이미지는 모음에만 두고, 바뀐 선택이 화면을 맡는다
@@ -705,13 +705,13 @@ namespace TaskReport
             {
             }
         }
-        private void SelectCompanyIndex(int v)
+        private void SelectCompanyIndex(int index)
         {
-            if (VGlobal.tCFG.TargetCompanyNameList == null || v < 0 || v >= VGlobal.tCFG.TargetCompanyNameList.Length) return;
+            if (VGlobal.tCFG.TargetCompanyNameList == null || index < 0 || index >= VGlobal.tCFG.TargetCompanyNameList.Length) return;
 
             // The index is stored in the config and the combo box is updated together, so both
             // stay in step.
-            int selectindex = VGlobal.tCFG.SelectTargetCompanyNameIndex = v;
+            int selectindex = VGlobal.tCFG.SelectTargetCompanyNameIndex = index;
             companyBox.SelectedIndex = selectindex;
             UpdateTargetCompany();
         }
@@ -921,9 +921,9 @@ namespace TaskReport
 
         private void RefreshThumbnail(string filePath)
         {
-            ThumbnailItem? anchor = System.Linq.Enumerable.FirstOrDefault(thumbnailList.Items.Cast<ThumbnailItem>(), x => x.FilePath == filePath);
+            ThumbnailItem? targetItem = System.Linq.Enumerable.FirstOrDefault(thumbnailList.Items.Cast<ThumbnailItem>(), x => x.FilePath == filePath);
 
-            if (anchor != null)
+            if (targetItem != null)
             {
                 try
                 {
@@ -931,14 +931,14 @@ namespace TaskReport
                     BitmapImage bmp = DecodeThumbnail(filePath);
 
                     thumbnailCache.Add(filePath, bmp);
-                    anchor.Thumbnail = bmp;
+                    targetItem.Thumbnail = bmp;
 
                     // UI を明示的に更新
                     thumbnailList.Items.Refresh(); // ItemsControl の再描画
                     // Unselecting and selecting again raises SelectionChanged so the report fields
                     // reload for the refreshed image.
                     thumbnailList.UnselectAll(); // 選択を解除して再描画を促す
-                    thumbnailList.SelectedItem = anchor; // 再選択してイベントを発火させる
+                    thumbnailList.SelectedItem = targetItem; // 再選択してイベントを発火させる
                 }
                 catch (Exception ex)
                 {

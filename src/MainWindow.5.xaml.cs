@@ -163,9 +163,9 @@ namespace TaskReport
 			{
 				// The area checkbox turns on when the image already has a rectangle. This method
 				// also writes that result back into the config's AreaPointChecK.
-				bool areaOrSpot = VGlobal.SelectdTImage.ISRectangle || VGlobal.tCFG.AreaPointChecK;
-				rectangleCheckBox.IsChecked = areaOrSpot;
-				AreaPointKind_TextBox.IsEnabled = AreaPointText_TextBox.IsEnabled = VGlobal.tCFG.AreaPointChecK = areaOrSpot;
+				bool useArea = VGlobal.SelectdTImage.ISRectangle || VGlobal.tCFG.AreaPointChecK;
+				rectangleCheckBox.IsChecked = useArea;
+				AreaPointKind_TextBox.IsEnabled = AreaPointText_TextBox.IsEnabled = VGlobal.tCFG.AreaPointChecK = useArea;
 			}
 
 			// 영역 타입에 따른 UI 표시 상태
@@ -774,7 +774,7 @@ namespace TaskReport
 			UpdateReportFields();
 		}
 
-		private void ResetImage(object e, MouseButtonEventArgs args)
+		private void ResetImage(object sender, MouseButtonEventArgs e)
 		{
 			if (VGlobal.SelectdTImage == null) return;
 			if (VGlobal.SelectdTImage.thermalImage == null) return;
