@@ -417,7 +417,7 @@ namespace TaskReport
                     // 설정의 측정 조건과 MSX 세기를 새로 연 이미지에도 적용한 뒤 그리고, 적용된 범위를 정보에 보인다
                     ApplyThermalParameters();
                     ApplyMsxAlpha();
-                    RefreshImages2();
+                    RenderSelectedImage();
                     UpdateImageInfo();
                     UpdateReportFields();
                     ExtendedButton.IsEnabled = true;

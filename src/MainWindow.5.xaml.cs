@@ -55,7 +55,7 @@ namespace TaskReport
 			OpinionTextBox.Background = null;
 		}
 
-		private void RefreshImages2()
+		private void RenderSelectedImage()
 		{
 			if (VGlobal.SelectdTImage == null) return;
 			if (VGlobal.SelectdTImage.thermalImage == null) return;
