@@ -1016,7 +1016,7 @@ namespace TaskReport
                 companyBox.SelectedIndex = VGlobal.tCFG.SelectTargetCompanyNameIndex = reportCompanyIndex;
             }
 
-            ((System.Windows.Controls.RadioButton)reportKindPanel.Children[(int)VGlobal.SelectdTImage.TReport.ReportKind]).IsChecked = true;
+            ((System.Windows.Controls.RadioButton)reportKindPanel.Children[VGlobal.SelectdTImage.TReport.ReportKind]).IsChecked = true;
             // SaveReportFields takes the kind from KindIndex, which only a focused radio sets.
             VGlobal.tCFG.KindIndex = VGlobal.SelectdTImage.TReport.ReportKind;
             measureTargetBox.SelectedItem = VGlobal.SelectdTImage.TReport.MeasureTarget;

@@ -250,8 +250,8 @@ namespace TaskReport
 			keyBuffer = ((System.Windows.Controls.Image)sender).Name;
 
 			// 이미지 폭/높이 비율 계산
-			AppSession.ScaleFactorX = (double)ThermalImage.ActualWidth / VGlobal.SelectdTImage.Width;   // 폭
-			AppSession.ScaleFactorY = (double)ThermalImage.ActualHeight / VGlobal.SelectdTImage.Height;  // 높이
+			AppSession.ScaleFactorX = ThermalImage.ActualWidth / VGlobal.SelectdTImage.Width;   // 폭
+			AppSession.ScaleFactorY = ThermalImage.ActualHeight / VGlobal.SelectdTImage.Height;  // 높이
 
 			// 폰트 크기 기본값 셋팅
 			pointNameSizeCache = VGlobal.SelectdTImage.PtFontSize;
