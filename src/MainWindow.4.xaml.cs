@@ -91,7 +91,7 @@ namespace TaskReport
                 var newDir = new DirectoryInfo(newPath);
                 oldNode.Header = newDir.Name;
                 oldNode.Tag = newDir;
-                this.UpdateChildFolderTags(oldNode, oldPath, newPath);
+                UpdateChildFolderTags(oldNode, oldPath, newPath);
                 var sorted = parentNode.Items.Cast<TreeViewItem>().OrderBy(x => ((DirectoryInfo)x.Tag).Name).ToList();
                 parentNode.Items.Clear();
                 foreach (var node in sorted)
@@ -711,8 +711,7 @@ namespace TaskReport
 
             // The index is stored in the config and the combo box is updated together, so both
             // stay in step.
-            int selectindex = VGlobal.tCFG.SelectTargetCompanyNameIndex = index;
-            companyBox.SelectedIndex = selectindex;
+            companyBox.SelectedIndex = VGlobal.tCFG.SelectTargetCompanyNameIndex = index;
             UpdateTargetCompany();
         }
 

@@ -22,8 +22,7 @@ namespace TaskReport
 				}
 				else
 				{
-					bool isDarkMode = VGlobal.tCFG.IsDarkMode;
-					OpinionTextBox.Background = isDarkMode
+					OpinionTextBox.Background = VGlobal.tCFG.IsDarkMode
 						? new SolidColorBrush(System.Windows.Media.Color.FromRgb(0x1B, 0x3D, 0x37))
 						: new SolidColorBrush(System.Windows.Media.Color.FromRgb(0xE0, 0xF7, 0xFA));
 				}
