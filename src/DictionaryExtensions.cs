@@ -10,7 +10,7 @@ namespace TaskReport
     public static class DictionaryExtensions
     {
         /// <summary>
-        /// ڻ Dictionary Ű Ѵ (Key ǰ ֵ )
+        /// Moves the value stored under oldKey to newKey.
         /// </summary>
         public static bool ChangeKey<TKey, TValue>(this Dictionary<TKey, TValue> dict, TKey oldKey, TKey newKey)
         {
@@ -18,7 +18,6 @@ namespace TaskReport
             // key is already taken, so no entry is ever overwritten.
             if (!dict.ContainsKey(oldKey) || dict.ContainsKey(newKey))
             {
-                // Ű ų ο Ű ̹ ϰ Dz ȯ
                 return false;
             }
 
@@ -26,8 +25,6 @@ namespace TaskReport
             dict.Remove(oldKey);
             dict[newKey] = value;
 
-            // Ʒ 2  õ⿡ Ű Ӽ ֵ Ͽ ( ó )
-            // Ӹ ƴ϶, Ӽ ֵ ٸ   ִ 
             try
             {
                 // If the value type has a public field named Create, it is set to the new key as a

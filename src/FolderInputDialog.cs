@@ -69,13 +69,10 @@ namespace TaskReport
                 return;
             }
 
-            // Ҽ հ 
             char[] invalidChars = Path.GetInvalidFileNameChars();
 
-            // Է¹ ׳ʸ ٿԱ (      ־)
             if (input.Any(c => invalidChars.Contains(c)))
             {
-                // чַ ϴ  ߷ 
                 string badChars = string.Join(" ", invalidChars.Where(c => !char.IsControl(c)));
 
                 MessageBox.Show(this,

@@ -10,7 +10,7 @@ namespace TaskReport
             InitializeComponent();
 
             // Registers the window under this key, used by the size helper to track this window.
-            WindowSizeHelper.RegisterWindow(this, "HelpWindow");//  â  
+            WindowSizeHelper.RegisterWindow(this, "HelpWindow");
         }
         private void CloseBtn_Click(object sender, RoutedEventArgs e)
         {

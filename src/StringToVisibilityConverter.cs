@@ -6,7 +6,7 @@ using System.Windows.Data;
 namespace TaskReport
 {
     /// <summary>
-    ///    ǥ (Visibility) ȯϴ 
+    /// Converts a string to a Visibility.
     /// </summary>
     public class StringToVisibilityConverter : IValueConverter
     {
@@ -16,7 +16,6 @@ namespace TaskReport
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // ڿ ְ  Visible(⺻), ٸ(null, 贩) Collapsed(ܰ)
             return (value is string str && !string.IsNullOrEmpty(str))
                 ? Visibility.Visible
                 : Visibility.Collapsed;

@@ -19,7 +19,7 @@ namespace TaskReport
             get => _SelectdTImage;
             set
             {
-                // ¿ ִ Ȥ Ѵٸ常   â
+                // Selecting another image closes the one selected before.
                 if (_SelectdTImage != null && _SelectdTImage != value)
                 {
                     _SelectdTImage.Close();
@@ -62,9 +62,9 @@ namespace TaskReport
     /// </summary>
     public static class AppSession
     {
-        public static bool IsFlag = true;      // Ǿе ̰ false  ִ   
+        public static bool IsFlag = true;
         public static bool IsTempReset = false;
-        public static bool IsShowNoTReportCheck = true;//Ȯ Ȯδ
+        public static bool IsShowNoTReportCheck = true;
 
         /// <summary>
         /// Display scale factors, 1.0 meaning unscaled.
