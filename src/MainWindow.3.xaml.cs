@@ -12,9 +12,6 @@ using App.Resources;
 
 namespace TaskReport
 {
-    //=================================================================================
-    // Interactive Logic Code Part
-    //=================================================================================
     public partial class MainWindow : Window
     {
         /// <summary>
