@@ -393,7 +393,7 @@ namespace App.Resources
         public static string GetString433() => "*.*";
         public static string GetString434() => ")";
 
-        // 썸네일 목록, 회사 자동 선택 (MainWindow.4)
+        // 썸네일 목록, 회사 자동 선택
         public static string GetString438() => "読み込み中...";
         public static string GetString439() => "選択 {0} / 全体 {1} (有効 {2})";
         public static string GetString440() => @"\d{6,8}";
