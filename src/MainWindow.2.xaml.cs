@@ -51,9 +51,9 @@ namespace TaskReport
             }
 
             // [동기화 모드가 켜져 있다면] 방향키는 이동만 하고 텍스트 수정은 불가능하게 막기
-            if (VGlobal.tCFG != null && VGlobal.tCFG.SyncRateCheck && !string.IsNullOrEmpty(keyBuffer))
+            if (VGlobal.tCFG != null && VGlobal.tCFG.SyncRateCheck && !string.IsNullOrEmpty(hoveredImageName))
             {
-                // With sync mode on and keyBuffer non-empty, only the arrow and bracket keys are
+                // With sync mode on and hoveredImageName non-empty, only the arrow and bracket keys are
                 // taken here. Every other key falls through to the label and font handling below.
                 bool isUp = key == Key.Up;
                 bool isLeft = key == Key.Left;
@@ -92,11 +92,11 @@ namespace TaskReport
             {
                 if (VGlobal.SelectdTImage == null || VGlobal.SelectdTImage.thermalImage == null) return;
                 if (VGlobal.SelectdTImage.GetSpotCount() == 0) return;
-                // nLastSpotIndex may be stale after spots are removed or the image changes. An
+                // m_selectedSpotIndex may be stale after spots are removed or the image changes. An
                 // index outside the current spot range falls back to the last spot, e.g. 3 spots
                 // and index 5 gives 2.
-                if (nLastSpotIndex < 0 || nLastSpotIndex >= VGlobal.SelectdTImage.GetSpotCount())
-                    nLastSpotIndex = VGlobal.SelectdTImage.GetSpotCount() - 1;
+                if (m_selectedSpotIndex < 0 || m_selectedSpotIndex >= VGlobal.SelectdTImage.GetSpotCount())
+                    m_selectedSpotIndex = VGlobal.SelectdTImage.GetSpotCount() - 1;
 
                 System.Drawing.Color newColor;
                 string strColor;
@@ -124,7 +124,7 @@ namespace TaskReport
                 // After the label colour is changed, the cache is cleared and the image is rebuilt
                 // before it is redrawn. Redrawing without clearing the cache would show the old
                 // colour.
-                VGlobal.SelectdTImage.SpotLabelColors[nLastSpotIndex] = newColor;
+                VGlobal.SelectdTImage.SpotLabelColors[m_selectedSpotIndex] = newColor;
                 VGlobal.SelectdTImage.InvalidateCache();
                 VGlobal.SelectdTImage.SetDefaultImage();
                 VGlobal.SelectdTImage.GetDrawPointThermalImage();
@@ -132,7 +132,7 @@ namespace TaskReport
                 e.Handled = true;
                 // The status line shows the spot number counted from 1, so index 0 appears as spot
                 // 1.
-                StatusText.Text = string.Format(StringTable.GetString339(), nLastSpotIndex + 1, strColor);
+                StatusText.Text = string.Format(StringTable.GetString339(), m_selectedSpotIndex + 1, strColor);
                 return;
             }
 
@@ -203,18 +203,18 @@ namespace TaskReport
                 int spotCount = VGlobal.SelectdTImage.GetSpotCount();
                 if (spotCount == 0) return;
 
-                if (nLastSpotIndex < 0 || nLastSpotIndex >= spotCount)
-                    nLastSpotIndex = spotCount - 1;
+                if (m_selectedSpotIndex < 0 || m_selectedSpotIndex >= spotCount)
+                    m_selectedSpotIndex = spotCount - 1;
 
                 // The step is 4 only when Shift is the sole modifier held. Shift combined with
                 // Ctrl or Alt gives a step of 1.
                 int moveBy = (System.Windows.Input.Keyboard.Modifiers == System.Windows.Input.ModifierKeys.Shift) ? 4 : 1;
 
                 // Screen Y grows downward, so W lowers the Y offset to move the label up.
-                if (isW) VGlobal.SelectdTImage.SpotLabelOffsets[nLastSpotIndex].Y -= moveBy;
-                else if (isS) VGlobal.SelectdTImage.SpotLabelOffsets[nLastSpotIndex].Y += moveBy;
-                else if (isA) VGlobal.SelectdTImage.SpotLabelOffsets[nLastSpotIndex].X -= moveBy;
-                else if (isD) VGlobal.SelectdTImage.SpotLabelOffsets[nLastSpotIndex].X += moveBy;
+                if (isW) VGlobal.SelectdTImage.SpotLabelOffsets[m_selectedSpotIndex].Y -= moveBy;
+                else if (isS) VGlobal.SelectdTImage.SpotLabelOffsets[m_selectedSpotIndex].Y += moveBy;
+                else if (isA) VGlobal.SelectdTImage.SpotLabelOffsets[m_selectedSpotIndex].X -= moveBy;
+                else if (isD) VGlobal.SelectdTImage.SpotLabelOffsets[m_selectedSpotIndex].X += moveBy;
 
                 VGlobal.SelectdTImage.InvalidateCache();
                 VGlobal.SelectdTImage.SetDefaultImage();
@@ -222,8 +222,8 @@ namespace TaskReport
                 ThermalImage.Source = ToBitmapSource(VGlobal.SelectdTImage.UseThermalTImage);
 
                 e.Handled = true;
-                var offPt = VGlobal.SelectdTImage.SpotLabelOffsets[nLastSpotIndex];
-                StatusText.Text = string.Format(StringTable.GetString342(), nLastSpotIndex + 1, offPt.X, offPt.Y, moveBy);
+                var offPt = VGlobal.SelectdTImage.SpotLabelOffsets[m_selectedSpotIndex];
+                StatusText.Text = string.Format(StringTable.GetString342(), m_selectedSpotIndex + 1, offPt.X, offPt.Y, moveBy);
             }
         }
 
@@ -606,9 +606,9 @@ namespace TaskReport
 
             // GotFocus is used instead of Checked, so the handlers also run when focus moves
             // between these radio buttons with the keyboard.
-            rdoKind1.GotFocus += RdoKind11_Checked;
-            rdoKind2.GotFocus += RdoKind12_Checked;
-            rdoKind3.GotFocus += RdoKind13_Checked;
+            rdoKind1.GotFocus += RdoKind1_Checked;
+            rdoKind2.GotFocus += RdoKind2_Checked;
+            rdoKind3.GotFocus += RdoKind3_Checked;
 
             // 프로그램 버전
             var attribute = (System.Reflection.AssemblyInformationalVersionAttribute)
@@ -985,7 +985,7 @@ namespace TaskReport
                 SpotTextBox.Text = VGlobal.tCFG.UserSpotText;
 
                 chkRateCheck.IsChecked = VGlobal.tCFG.SyncRateCheck;
-                InPanImg();
+                ApplyPanToImage();
                 EnsureOutputDirectory();
                 FolderPathBox.Text = AppPaths.OutputWordPath;
                 ViewModel.SyncFromConfig();

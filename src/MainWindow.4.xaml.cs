@@ -46,7 +46,7 @@ namespace TaskReport
             }
             return null;
         }
-        private void AddFileToTree(string newPath)
+        private void AddFolderToTree(string newPath)
         {
             string dirPath = Path.GetDirectoryName(newPath);
             var parentNode = FindTreeItem(folderTree.Items, dirPath);
@@ -70,7 +70,7 @@ namespace TaskReport
                 }
             }
         }
-        private void RemoveFileFromTree(string folderPath)
+        private void RemoveFolderFromTree(string folderPath)
         {
             var parentNode = FindTreeItem(folderTree.Items, Path.GetDirectoryName(folderPath));
             if (parentNode == null) return;
@@ -1046,8 +1046,8 @@ namespace TaskReport
             {
                 mode = 1;
             }
-            else if (Math.Abs(min - selectedImage.initRenge.Minimum) < 0.05 &&
-                    Math.Abs(max - selectedImage.initRenge.Maximum) < 0.05)
+            else if (Math.Abs(min - selectedImage.initRange.Minimum) < 0.05 &&
+                    Math.Abs(max - selectedImage.initRange.Maximum) < 0.05)
             {
                 mode = 0;
             }

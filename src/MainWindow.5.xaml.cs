@@ -200,7 +200,7 @@ namespace TaskReport
 			VGlobal.SelectdTImage.TReport.UserName = UserName_TextBox.Text;
 
             // 일자: TReportDate_ToggleButtion의 IsChecked에 따라서 선택한 날짜를 적용할 것인지, 이미지 시간으로 적용할 것인지 결정 하여 값 할당
-            if(TReportDate_ToggleButtion.IsChecked == true)
+            if(TReportDate_ToggleButton.IsChecked == true)
             {
 				// With no date picked, today is used, as for the stored report date.
 				VGlobal.SelectdTImage.TReport.ReportMakeDate = ReportMakeDate_DatePicker.SelectedDate ?? DateTime.Today;
@@ -246,7 +246,7 @@ namespace TaskReport
 
 			// The control's name is saved so that OnImageMouseMove can decide which of the two
 			// images gets the crosshair. OnImageMouseLeave sets it back to null.
-			keyBuffer = ((System.Windows.Controls.Image)sender).Name;
+			hoveredImageName = ((System.Windows.Controls.Image)sender).Name;
 
 			// 이미지 폭/높이 비율 계산
 			AppSession.ScaleFactorX = ThermalImage.ActualWidth / VGlobal.SelectdTImage.Width;   // 폭
@@ -289,7 +289,7 @@ namespace TaskReport
 			VisualImage.Source = ToBitmapSource(VGlobal.SelectdTImage.UseVisualTImage);
 			ThermalImage.Source = ToBitmapSource(VGlobal.SelectdTImage.UseThermalTImage);
 
-			keyBuffer = null;
+			hoveredImageName = null;
 			StatusText.Text = StringTable.GetString96();
 			SpotInfoBorder.Visibility = System.Windows.Visibility.Collapsed;
 		}
@@ -465,9 +465,9 @@ namespace TaskReport
 			System.Drawing.Point pt = ToImagePoint(img, mousePos, VGlobal.SelectdTImage.Width, VGlobal.SelectdTImage.Height);
 
 			// 동일 좌표면 처리건너 뛴다
-			if (pt == lastRightPt && m_bMouseDown == false) return;
+			if (pt == lastMousePt && m_bMouseDown == false) return;
 
-			lastRightPt = pt;
+			lastMousePt = pt;
 			endPt = pt;
 			lastendPt = endPt;
 
@@ -610,7 +610,7 @@ namespace TaskReport
 									}
 
 									// 다른 이미지 위에 있을 때 십자선 표시
-									if (keyBuffer != StringTable.GetString469())
+									if (hoveredImageName != StringTable.GetString469())
 									{
 										using (System.Drawing.Pen crossPen = new System.Drawing.Pen(System.Drawing.Color.White, 1f))
 										{
@@ -642,7 +642,7 @@ namespace TaskReport
 									g.DrawString(temp, font, textBrush, x, y);
 								}
 
-								if (keyBuffer == StringTable.GetString469())
+								if (hoveredImageName == StringTable.GetString469())
 								{
 									using (System.Drawing.Pen crossPen = new System.Drawing.Pen(System.Drawing.Color.White, 1f))
 									{
@@ -837,7 +837,7 @@ namespace TaskReport
 				if ((string.IsNullOrEmpty(AppPaths.OutputWordPath)) || (!new System.IO.DirectoryInfo(AppPaths.OutputWordPath).Exists))
 				{
 					string path = AppPaths.CurrentDirectory + @"\Report";
-					if (VGlobal.tCFG.MakeOuputDirectory(path))
+					if (VGlobal.tCFG.MakeOutputDirectory(path))
 					{
 						AppPaths.OutputWordPath = path;
 					}

@@ -131,7 +131,7 @@ namespace TaskReport
                         // whether it is a folder or a file.
                         if (System.IO.Directory.Exists(path))
                         {
-                            AddFileToTree(path);
+                            AddFolderToTree(path);
                         }
                         else if (path.EndsWith(StringTable.GetString523(), StringComparison.OrdinalIgnoreCase))
                         {
@@ -147,7 +147,7 @@ namespace TaskReport
                         // marks it as a folder; anything else is treated as a thumbnail.
                         if (FindTreeItem(folderTree.Items, path) != null)
                         {
-                            RemoveFileFromTree(path);
+                            RemoveFolderFromTree(path);
                         }
                         else
                         {

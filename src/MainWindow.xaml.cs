@@ -620,9 +620,9 @@ public partial class MainWindow : Window
             bool zeroYKey = key == System.Windows.Input.Key.Oem6;
             bool setKey   = e.Key == System.Windows.Input.Key.Return;
 
-            // Keys only act while keyBuffer holds something; otherwise they pass through to the
+            // Keys only act while hoveredImageName holds something; otherwise they pass through to the
             // text box.
-            if (!string.IsNullOrEmpty(keyBuffer) && (upKey || leftKey || downKey || rightKey || setKey || zeroXKey || zeroYKey))
+            if (!string.IsNullOrEmpty(hoveredImageName) && (upKey || leftKey || downKey || rightKey || setKey || zeroXKey || zeroYKey))
             {
                 e.Handled = true;
                 ApplyImagePan(upKey, downKey, leftKey, rightKey, setKey, zeroXKey, zeroYKey);
@@ -650,7 +650,7 @@ public partial class MainWindow : Window
                 }
                 
                 VGlobal.tCFG.UserthermalRange = (min, max);
-                ThermalRangeChecHt();
+                ApplyThermalRange();
                 rangeErr = false;
             }
             if (rangeErr)

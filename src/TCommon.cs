@@ -9,7 +9,7 @@ namespace TaskReport
         public const string KOR_FONT = "Malgun Gothic";
 
         // 설명 항목 구분자와 끝 표시. MakeTReport와 IsTReportDescription이 '¤'로 나누어 읽음
-        public const string ARRANGE_VAL3 = "¤";
+        public const string FIELD_SEPARATOR = "¤";
         public const string TR = "¤";
 
         // 보고서 종류(ReportKind 0, 1, 그 외)별 제목 뒤 문구

@@ -47,7 +47,7 @@ namespace TaskReport
         public int initialPanX;
         public int initialPanY;
 
-        public Flir.Atlas.Image.Range<double> initRenge;
+        public Flir.Atlas.Image.Range<double> initRange;
         private Flir.Atlas.Image.Range<double> cachedAutoRange;
         private bool hasCachedAutoRange;
 
@@ -320,7 +320,7 @@ namespace TaskReport
                 // Keeps a copy of the range stored in the file. The "automatic" branch of
                 // SetThermalRangeAdjust restores it.
                 Range<double> fileRange = thermalImage.Scale.Range;
-                initRenge = new Range<double>(fileRange.Minimum, fileRange.Maximum);
+                initRange = new Range<double>(fileRange.Minimum, fileRange.Maximum);
             }
             // Must run before SetPalette, which falls back to initPalette when the configured
             // index is 0 or out of range.
@@ -489,9 +489,9 @@ namespace TaskReport
             }
 
             // 자동: 이미지 로드 시의 범위 사용
-            SetScaleRangeWhenChanged(initRenge.Minimum, initRenge.Maximum);
-            TReport.RangeMin = initRenge.Minimum;
-            TReport.RangeMax = initRenge.Maximum;
+            SetScaleRangeWhenChanged(initRange.Minimum, initRange.Maximum);
+            TReport.RangeMin = initRange.Minimum;
+            TReport.RangeMax = initRange.Maximum;
         }
 
         /// <summary>
@@ -563,7 +563,7 @@ namespace TaskReport
                     // the report temperatures and verdict are left unchanged.
                     if (spotlist == null || spotlist.Count < 1) return UseThermalTImage;
                     var temperatures = new List<double>();
-                    using (Icon icon = (Icon)Resources2.PT1.Clone())
+                    using (Icon icon = (Icon)ImageResources.PT1.Clone())
                     using (var nameFont = new Font(new FontFamily(TCommon.ENG_FONT), PtFontSize, GraphicsUnit.Point))
                     {
                         canvas = DefaultThermalTImage;
@@ -764,7 +764,7 @@ namespace TaskReport
                         }
 
                         // 핀 아이콘
-                        using (Icon icon = (Icon)Resources2.PT1.Clone())
+                        using (Icon icon = (Icon)ImageResources.PT1.Clone())
                         {
                             dG.DrawIcon(icon, maxpt.X - 5, maxpt.Y - 5);
                             dG.DrawIcon(icon, minpt.X - 5, minpt.Y - 5);
@@ -1098,7 +1098,7 @@ namespace TaskReport
         /// </summary>
         public void SetTreportInfo()
         {
-            // Writes the report fields into the image description, joined by TCommon.ARRANGE_VAL3
+            // Writes the report fields into the image description, joined by TCommon.FIELD_SEPARATOR
             // and ending with TCommon.TR. MakeTReport splits on '¤' and expects the 19-field order
             // listed there (version, company, kind, target, voltage, setting, range Y/N, min, max,
             // rectangle Y/N, color, three offsets, three ARGB colors, font size, opinion).
@@ -1138,7 +1138,7 @@ namespace TaskReport
             // first marker.
             string finalOpinion = saved + "¶¶" + userData;
 
-            string prefix = string.Join(TCommon.ARRANGE_VAL3, fields) + TCommon.ARRANGE_VAL3;
+            string prefix = string.Join(TCommon.FIELD_SEPARATOR, fields) + TCommon.FIELD_SEPARATOR;
             string suffix = TCommon.TR;
             // The whole description is capped at 500 UTF-8 bytes. The prefix and suffix are
             // counted first, and only the opinion is shortened to fit. Example: if the prefix and

@@ -87,7 +87,7 @@ namespace TaskReport
         /// <summary>
         /// 출력 폴더를 만들고, 폴더가 있으면 true
         /// </summary>
-        public bool MakeOuputDirectory(string path)
+        public bool MakeOutputDirectory(string path)
         {
             Directory.CreateDirectory(path);
             return Directory.Exists(path);
