@@ -364,7 +364,7 @@ namespace TaskReport
 
             if (thumbnailList.SelectedItem is ThumbnailItem item)
             {
-                System.Diagnostics.Trace.WriteLine($"[ListBox1_SelectionChanged]item.FilePath: {item.FilePath}");
+                System.Diagnostics.Trace.WriteLine($"[OnListSelectionChanged]item.FilePath: {item.FilePath}");
                 if (!string.IsNullOrEmpty(item.FilePath))
                 {
                     string filePath = item.FilePath;
@@ -412,7 +412,7 @@ namespace TaskReport
                     if (!VGlobal.TImageCollection.TryGetValue(item.FilePath, out var thermalImg) || thermalImg is null)
                         return;
 
-                    System.Diagnostics.Trace.WriteLine("[Thumbnail_MouseDown]Image opened: " + thermalImg.thermalImage.Palette);
+                    System.Diagnostics.Trace.WriteLine("[OnListSelectionChanged]Image opened: " + thermalImg.thermalImage.Palette);
                     ShowSelectedImage();
                     // 설정의 측정 조건과 MSX 세기를 새로 연 이미지에도 적용한 뒤 그리고, 적용된 범위를 정보에 보인다
                     ApplyThermalParameters();
@@ -426,7 +426,7 @@ namespace TaskReport
             }
             else
             {
-                System.Diagnostics.Trace.WriteLine("[Thumbnail_MouseDown] target is not ListBox");
+                System.Diagnostics.Trace.WriteLine("[OnListSelectionChanged] target is not ListBox");
                 return;
             }
         }
@@ -716,7 +716,7 @@ namespace TaskReport
         }
 
         // ファイル名やディレクトリ名から企業候補を優先順で探す共通処理
-        private string? MatchCompanyName(string currentName, List<string> parentNames, System.Text.RegularExpressions.Regex fileNameRegex)
+        private string? MatchCompanyName(string currentName, List<string> parentNames, System.Text.RegularExpressions.Regex folderRegex)
         {
             if (VGlobal.tCFG == null || VGlobal.tCFG.TargetCompanyNameList == null)
             {
@@ -726,13 +726,13 @@ namespace TaskReport
             List<string> candidates = new List<string>();
             // Candidates keep insertion order, with the current name first and then folder names
             // from the image folder upward, so nearer names win within each pass.
-            CollectCompanyCandidates(candidates, currentName, fileNameRegex);
+            CollectCompanyCandidates(candidates, currentName, folderRegex);
 
             if (parentNames != null)
             {
                 foreach (string parentName in parentNames)
                 {
-                    CollectCompanyCandidates(candidates, parentName, fileNameRegex);
+                    CollectCompanyCandidates(candidates, parentName, folderRegex);
                 }
             }
 
@@ -827,7 +827,7 @@ namespace TaskReport
         }
 
         // 候補を拾う
-        private void CollectCompanyCandidates(List<string> candidates, string text, System.Text.RegularExpressions.Regex fileNameRegex)
+        private void CollectCompanyCandidates(List<string> candidates, string text, System.Text.RegularExpressions.Regex folderRegex)
         {
             if (candidates == null || string.IsNullOrWhiteSpace(text))
             {
@@ -838,7 +838,7 @@ namespace TaskReport
                 return;
             }
 
-            string normalized = NormalizeFolderName(text, fileNameRegex);
+            string normalized = NormalizeFolderName(text, folderRegex);
             // Both the normalized form and the trimmed raw text are added, with duplicates
             // skipped, so a name that normalization cuts down can still match in full.
             if (!string.IsNullOrWhiteSpace(normalized) && !candidates.Contains(normalized))
@@ -854,7 +854,7 @@ namespace TaskReport
         }
 
         // 正規化処理
-        private string? NormalizeFolderName(string text, System.Text.RegularExpressions.Regex fileNameRegex)
+        private string? NormalizeFolderName(string text, System.Text.RegularExpressions.Regex folderRegex)
         {
             string value = text ?? string.Empty;
 
@@ -863,7 +863,7 @@ namespace TaskReport
                 return string.Empty;
             }
 
-            value = fileNameRegex != null ? fileNameRegex.Replace(value, StringTable.GetString96()) : value;
+            value = folderRegex != null ? folderRegex.Replace(value, StringTable.GetString96()) : value;
             value = Regex.Replace(value, @"^サーモ[_-]?", StringTable.GetString96());
             value = Regex.Replace(value, @"^(gokoku|han)[_-]?", StringTable.GetString96(), RegexOptions.IgnoreCase);
 
