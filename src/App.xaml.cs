@@ -55,7 +55,7 @@ namespace TaskReport
                 MessageBoxButton.OK,
                 MessageBoxImage.Error);
 
-            e.Handled = true; // 为 true 源码不会报错且不终止程序
+            e.Handled = true; // 为 true 时不再弹出默认的崩溃对话框；随后程序退出
             Environment.Exit(1);
         }
 
